@@ -778,7 +778,7 @@ public class GameScene : SceneClass
             gameManager.isConnected = false;
         }
         
-        sceneManager.LoadLevel("MainScene", null);
+        Singleton<SceneManager>.Instance.LoadLevel("MainScene", null);
     }
     
     public void btnQuit()

@@ -6,8 +6,8 @@ using SimpleJSON;
 
 public class HttpRequest : MonoBehaviour
 {
-    const string key = "YOUR_AES_KEY_HERE";
-    const string iv = "YOUR_AES_IV_HERE";
+    const string key = "YOUR_AES_KEY_HERE_32_BYTES_LONG!";
+    const string iv = "YOUR_AES_IV_HERE_32_BYTES_LONG!!";
 
     private Action<string> m_Callback;
 

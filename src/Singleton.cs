@@ -1,13 +1,12 @@
-using System;
+using UnityEngine;
 
 /// <summary>
-/// Lazily creates one shared T per closed generic type; T needs a public parameterless constructor,
-/// and nothing stops other code calling it.
+/// Lazily creates one shared T per closed generic type: a GameObject named after T, kept across
+/// scene loads, carrying T.
 /// </summary>
-public abstract class Singleton<T> where T : class, new()
+public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 {
-    private static volatile T instance;
-    private static object syncRoot = new Object();
+    private static T instance;
 
     public static T Instance
     {
@@ -15,13 +14,14 @@ public abstract class Singleton<T> where T : class, new()
         {
             if (instance == null)
             {
-                // The second null check inside the lock keeps two racing threads from each
-                // building an instance.
-                lock (syncRoot)
-                {
-                    if (instance == null)
-                        instance = new T();
-                }
+                // Found first, so a call made from T's own Awake gets the one being built.
+                instance = FindObjectOfType<T>();
+            }
+            if (instance == null)
+            {
+                GameObject obj = new GameObject(typeof(T).Name);
+                DontDestroyOnLoad(obj);
+                instance = obj.AddComponent<T>();
             }
             return instance;
         }

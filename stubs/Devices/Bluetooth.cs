@@ -1,0 +1,114 @@
+// Stand-in for the Bluetooth plugin com.bdlib.bdbluetooth.BDBluetooth: scans for the brushes the
+// Player put in range, connects to one by address, forwards its packets and reports when it drops.
+// Answers go to Default_Callback as JSON ({"result_type":"scan"|"connect"|"disconnect"|"rx",...}),
+// and init to Init_Callback("success").
+namespace Devices
+{
+    public class BluetoothPlugin : PhonePlugin
+    {
+        bool scanning;
+        string connected;   // address of the brush connected now
+        string wanted;      // address the game connected to and has not disconnected
+
+        public BluetoothPlugin()
+        {
+            Phone.bluetooth.Add(this);
+        }
+
+        public override void Call(string method, object[] args)
+        {
+            switch (method)
+            {
+                case "init":
+                    Answer("Init_Callback", "success");
+                    break;
+                case "startScan":
+                    scanning = true;
+                    foreach (Brush brush in Phone.Brushes)
+                    {
+                        Answer("Default_Callback", Scan(brush));
+                    }
+                    break;
+                case "stopScan":
+                    scanning = false;
+                    break;
+                case "connectDevice":
+                    Connect(Arg(args, 0));
+                    break;
+                case "disconnectDevice":
+                    wanted = null;
+                    Disconnect();
+                    break;
+                case "release":
+                    scanning = false;
+                    wanted = null;
+                    connected = null;
+                    break;
+                default:
+                    Other(method);
+                    break;
+            }
+        }
+
+        void Connect(string address)
+        {
+            Brush brush = Phone.Find(address);
+            if (brush == null)
+            {
+                connected = null;
+                Answer("Default_Callback", Json("disconnect", "", address));
+                return;
+            }
+            connected = address;
+            wanted = address;
+            Answer("Default_Callback", Json("connect", brush.name, address));
+        }
+
+        void Disconnect()
+        {
+            if (connected != null)
+            {
+                Brush brush = Phone.Find(connected);
+                Answer("Default_Callback", Json("disconnect", brush == null ? "" : brush.name, connected));
+                connected = null;
+            }
+        }
+
+        internal void Near(Brush brush)
+        {
+            if (scanning)
+            {
+                Answer("Default_Callback", Scan(brush));
+            }
+            if (connected == null && wanted == brush.address)
+            {
+                Connect(brush.address);
+            }
+        }
+
+        internal void Rx(string hex)
+        {
+            if (connected != null)
+            {
+                Answer("Default_Callback", "{\"result_type\":\"rx\",\"result_data\":" + Phone.Quote(hex) + "}");
+            }
+        }
+
+        internal void Dropped()
+        {
+            Disconnect();
+        }
+
+        static string Scan(Brush brush)
+        {
+            return "{\"result_type\":\"scan\",\"name\":" + Phone.Quote(brush.name) + ",\"address\":"
+                + Phone.Quote(brush.address) + ",\"rssi\":" + brush.rssi + "}";
+        }
+
+        static string Json(string type, string name, string address)
+        {
+            return "{\"result_type\":\"" + type + "\",\"name\":" + Phone.Quote(name) + ",\"address\":"
+                + Phone.Quote(address) + "}";
+        }
+    }
+}
