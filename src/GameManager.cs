@@ -179,29 +179,20 @@ public class GameManager : Singleton<GameManager>
 
         string param = "device_id=" + deviceId;
 
-		// Fills userAccount with a fixed local record instead of calling the server; deviceId is
-		// built into param but not sent.
-		JSONNode tempData = JSON.Parse("{}");
+        yield return StartCoroutine(httpRequest.SendData(DefineClass.PROJECT_URL + "/user/deviceAccountInfo", param, delegate(string result)
+        {
+            int resultCode = -1;
+            JSONNode resultData = null;
 
-		tempData["user_id"] = "demo_user";
-		tempData["user_name"] = "Demo User";
-		tempData["age"] = "11";
-		tempData["gender"] = "1";
-		tempData["profile_url"] = "";
+            httpRequest.ParseResult(ref resultCode, ref resultData);
 
-		
-		// Each call appends another copy, so repeated calls leave duplicate entries in
-		// userAccount.
-		userAccount.Add (tempData);
-		
-		
+            if (resultCode == DefineClass.SUCCESS)
+            {
+                userAccount = resultData;
+            }
+        }));
+
 		Debug.Log("=============GameManager.DeviceAccountInfo==========end|userAccount:" + userAccount.Value);
-
-
-		yield return 0;
-
-        
-
     }
 
     /// <summary>
@@ -245,26 +236,26 @@ public class GameManager : Singleton<GameManager>
     }
 
     /// <summary>
-    /// Like DeviceAccountInfo, this appends a fixed local record, and _user_name is not used beyond
-    /// building param.
+    /// On success, userInfo becomes the selected account and user_id its id.
     /// </summary>
     public IEnumerator _SelectUserAccount(string _user_name)
     {
         string param = "device_id=" + deviceId;
         param += "&user_name=" + _user_name;
 
-		JSONNode tempData = JSON.Parse("{}");
-		
-		tempData["user_id"] = "demo_user";
-		tempData["user_name"] = "Demo User";
-		tempData["age"] = "11";
-		tempData["gender"] = "1";
-		tempData["profile_url"] = "";
+        yield return StartCoroutine(httpRequest.SendData(DefineClass.PROJECT_URL + "/user/selectUserAccount", param, delegate(string result)
+        {
+            int resultCode = -1;
+            JSONNode resultData = null;
 
-		userAccount.Add (tempData);
+            httpRequest.ParseResult(ref resultCode, ref resultData);
 
-		yield return 0;
-
+            if (resultCode == DefineClass.SUCCESS)
+            {
+                userInfo = resultData;
+                user_id = resultData["user_id"].Value;
+            }
+        }));
     }
 
     IEnumerator InitModule()

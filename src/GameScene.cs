@@ -110,12 +110,6 @@ public class GameScene : SceneClass
             userInfo = null;
         }
         
-        // Test
-        userInfo = new JSONClass();
-        userInfo["age"] = "" + Random.Range(0, 10);
-        Debug.Log("=============GameScene.Start==========userInfo age:" + userInfo["age"]);
-        userInfo["gender"] = "2";
-        
         Debug.Log("=============GameScene.Start==========userInfo" + userInfo);
         if (userInfo != null) {
             Debug.Log("=============GameScene.Start==========userInfo is not null");

@@ -1279,6 +1279,7 @@ public class MainScene :  SceneClass {
 	public void btnShare_Click()
 	{
 		Debug.Log ("=============MainScene.btnShare_Click==========");
+		StartCoroutine (_btnShare_Click ());
 	}
 	
 	IEnumerator _btnShare_Click()
@@ -1522,6 +1523,7 @@ public class MainScene :  SceneClass {
 	public void btnMainCalendar()
 	{
 			Debug.Log ("=============MainScene.btnMainCalendar==========");
+			StartCoroutine (_Calendar (true));
 	}
 	IEnumerator _Calendar(bool _isMain)
 	{
@@ -1569,8 +1571,8 @@ public class MainScene :  SceneClass {
 
 		soundManager.PlaySFX ("Sounds/effect/popup_close", false);
 
-		if (this.transform.root.Find ("PanelCalDay") != null) {
-			Destroy(this.transform.root.Find ("PanelCalDay").gameObject);
+		if (this.transform.root.Find ("PanelCalDay(Clone)") != null) {
+			Destroy(this.transform.root.Find ("PanelCalDay(Clone)").gameObject);
 		}
 	}
 	#endregion

@@ -95,6 +95,7 @@ public class ShopPanel : MonoBehaviour
         int t_tempitem = 0;
         int t_itemcount = 0;
         
+        resultData = new JSONClass();
         m_itemselect = 0;           //shop 진입시 항상 첫번째 item 보여줌
         m_statepage = 0;            //페이지 넘겨지른 상태
 
@@ -145,6 +146,9 @@ public class ShopPanel : MonoBehaviour
                 _item[t_itemcount].Numberbox.text = ((t_itemcount + 1).ToString());
                 _item[t_itemcount].Name = "Item" + (t_itemcount + 1).ToString();
                 _item[t_itemcount].Number = t_itemcount + 1;
+                // SetCursor and BuyItem read the index back from the last character of the name.
+                item_pre.name = "Item_" + t_itemcount;
+                resultData[t_itemcount]["item_name"] = _item[t_itemcount].Name;
                 _item[t_itemcount].Checkbox.SetActive(false);
                 _item[t_itemcount].isCheck = false;
                 

@@ -431,9 +431,10 @@ namespace UnityEngine
             set { localEulerAngles = value; }
         }
 
+        /// <summary>Moves by a distance in world units.</summary>
         public void Translate(Vector3 translation)
         {
-            localPosition += translation;
+            position += translation;
         }
 
         public void Translate(float x, float y, float z)
