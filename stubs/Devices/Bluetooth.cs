@@ -37,7 +37,7 @@ namespace Devices
                     break;
                 case "disconnectDevice":
                     wanted = null;
-                    Disconnect();
+                    Drop();
                     break;
                 case "release":
                     scanning = false;
@@ -64,7 +64,8 @@ namespace Devices
             Answer("Default_Callback", Json("connect", brush.name, address));
         }
 
-        void Disconnect()
+        /// <summary>Loses the brush (the game may still want it back, see Near).</summary>
+        internal void Drop()
         {
             if (connected != null)
             {
@@ -92,11 +93,6 @@ namespace Devices
             {
                 Answer("Default_Callback", "{\"result_type\":\"rx\",\"result_data\":" + Phone.Quote(hex) + "}");
             }
-        }
-
-        internal void Dropped()
-        {
-            Disconnect();
         }
 
         static string Scan(Brush brush)

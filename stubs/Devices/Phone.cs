@@ -91,7 +91,7 @@ namespace Devices
         {
             foreach (BluetoothPlugin bt in bluetooth.ToArray())
             {
-                bt.Dropped();
+                bt.Drop();
             }
             Brushes.Clear();
         }

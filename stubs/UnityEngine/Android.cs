@@ -45,7 +45,7 @@ namespace UnityEngine
 
         static AndroidJavaObject()
         {
-            Devices.Phone.Register();
+            global::Devices.Phone.Register();
         }
 
         internal string className;

@@ -163,7 +163,10 @@ namespace UnityEngine
         public static Touch GetTouch(int index) { return touches.Peek(); }
     }
 
-    public enum SleepTimeout { NeverSleep = -1, SystemSetting = -2 }
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+    }
 
     public static class Screen
     {
@@ -323,7 +326,7 @@ namespace UnityEngine
             {
                 asset = (Object)Activator.CreateInstance(type);
             }
-            asset.name = Path.GetFileName(path);
+            asset.name = asset is GameObject ? Path.GetFileName(path) : path;
             loaded[key] = asset;
             return asset;
         }

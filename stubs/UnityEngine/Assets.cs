@@ -129,6 +129,13 @@ namespace UnityEngine
         float endTime = -1;
         float pausedLeft = -1;
 
+        /// <summary>The playing position in seconds.</summary>
+        public float time
+        {
+            get { return endTime >= 0 && clip != null ? clip.length - (endTime - Time.time) : pausedLeft >= 0 && clip != null ? clip.length - pausedLeft : 0; }
+            set { if (clip != null && endTime >= 0) endTime = Time.time + clip.length - value; }
+        }
+
         public bool isPlaying
         {
             get { return clip != null && endTime >= 0 && (loop || Time.time < endTime); }

@@ -111,6 +111,11 @@ namespace UnityEngine
             return (T)Instantiate((Object)original);
         }
 
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            return (T)Instantiate((Object)original, position, rotation);
+        }
+
         public static T FindObjectOfType<T>() where T : Object
         {
             return Engine.LiveObjects().SelectMany(g => g.components).OfType<T>().FirstOrDefault();

@@ -135,7 +135,7 @@ namespace UnityEngine
         /// <summary>A clip named after the file, as long as a WAV file's data lasts (1 s for anything else).</summary>
         public AudioClip GetAudioClip(bool threeD)
         {
-            AudioClip clip = new AudioClip { name = Path.GetFileNameWithoutExtension(url) };
+            AudioClip clip = new AudioClip { name = url.Replace("file://", "") };
             if (bytes.Length > 44 && Encoding.ASCII.GetString(bytes, 0, 4) == "RIFF" && BitConverter.ToInt32(bytes, 28) > 0)
             {
                 clip.length = (bytes.Length - 44) / (float)BitConverter.ToInt32(bytes, 28);
