@@ -278,7 +278,7 @@ namespace UnityEngine
             {
                 child.gameObject.DestroyNow();
             }
-            foreach (Component c in components.ToList())
+            foreach (Component c in components.Skip(1).ToList())
             {
                 c.DestroyNow();
             }
@@ -334,7 +334,7 @@ namespace UnityEngine
 
         internal override void DestroyNow()
         {
-            if (destroyed)
+            if (destroyed || this is Transform)
             {
                 return;
             }
