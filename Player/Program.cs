@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using Newtonsoft.Json;
 using UnityEngine;
 
 public static class Program
@@ -14,6 +15,7 @@ public static class Program
     public static int Main(string[] args)
     {
         Console.OutputEncoding = new UTF8Encoding(false);
+        Console.InputEncoding = new UTF8Encoding(false);
         string server = "http://127.0.0.1:5080", data = "player-data", scene = "IntroScene";
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
@@ -38,6 +40,8 @@ public static class Program
         DefineClass.PROJECT_URL = DefineClass.SERVER_URL + "/" + DefineClass.PROJECT_NAME;
         Devices.Phone.Reset();
         Engine.Boot(dataPath, scene);
+        // The game reaches every scene but the first through SceneManager, which names it.
+        SceneManager.Instance.currentSceneName = scene;
         Engine.Frame();
     }
 
@@ -60,7 +64,9 @@ public static class Program
                 case "click": Click(Find(rest)); break;
                 case "input": Input(Find(rest).GetComponent<UIInput>(), a[2]); break;
                 case "set": Set(Find(rest), a[2], a[3]); break;
-                case "add": Engine.AddPlaceholder(Find(rest), Engine.FindType(a[2])); break;
+                case "add": Add(Find(rest), a); break;
+                case "press": Send(Find(rest), "OnPress", true); break;
+                case "release": Send(Find(rest), "OnPress", false); break;
                 case "key": UnityEngine.Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest)); break;
                 case "swipe": Swipe(rest == "right" ? 1 : -1); return;
                 case "show": Show(a.Count > 1 ? Find(rest).transform : null); return;
@@ -113,9 +119,22 @@ public static class Program
         return float.Parse(s, CultureInfo.InvariantCulture);
     }
 
+    /// <summary>Finds an object by path; a part "#N" is the Nth child (from 0), for rows sharing a name.</summary>
     static GameObject Find(string path)
     {
-        return GameObject.Find(path);
+        string[] parts = path.Split(new[] { "/#" }, StringSplitOptions.None);
+        GameObject go = GameObject.Find(parts[0]);
+        foreach (string part in parts.Skip(1))
+        {
+            int slash = part.IndexOf('/');
+            Transform child = go.transform.GetChild(int.Parse(slash < 0 ? part : part.Substring(0, slash)));
+            go = slash < 0 ? child.gameObject : child.Find(part.Substring(slash + 1)).gameObject;
+        }
+        if (go == null)
+        {
+            throw new ArgumentException("no object " + path);
+        }
+        return go;
     }
 
     /// <summary>Calls a method of the current scene, or of the first component at PATH having it, as a wired button would.</summary>
@@ -148,12 +167,18 @@ public static class Program
     static object Convert(string value, Type type)
     {
         if (type == typeof(GameObject)) return Find(value);
+        if (type == typeof(EventDelegate)) return Handler(value);
+        if (type != typeof(string) && type != typeof(object) && (value.StartsWith("{") || value.StartsWith("[")))
+        {
+            return JsonConvert.DeserializeObject(value, type, new PathConverter());
+        }
         if (typeof(Component).IsAssignableFrom(type)) return Find(value).GetComponent(type);
         if (type == typeof(Vector3))
         {
             float[] v = value.Split(',').Select(Number).ToArray();
             return new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0);
         }
+        if (type == typeof(List<EventDelegate>)) return new List<EventDelegate> { Handler(value) };
         if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
         {
             Type item = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
@@ -197,18 +222,64 @@ public static class Program
         UIInput.current = null;
     }
 
+    /// <summary>A handler wired in the inspector: "[PATH:]METHOD", found as call finds it.</summary>
+    static EventDelegate Handler(string value)
+    {
+        int colon = value.LastIndexOf(':');
+        string name = value.Substring(colon + 1);
+        IEnumerable<Component> candidates = colon < 0
+            ? new Component[] { SceneManager.Instance.currentScene }
+            : Find(value.Substring(0, colon)).GetComponents<Component>();
+        MonoBehaviour target = candidates.OfType<MonoBehaviour>()
+            .FirstOrDefault(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == name));
+        return new EventDelegate(target, name);
+    }
+
+    /// <summary>Reads an object reference inside a JSON value as a path.</summary>
+    class PathConverter : JsonConverter
+    {
+        public override bool CanConvert(Type type)
+        {
+            return typeof(UnityEngine.Object).IsAssignableFrom(type);
+        }
+
+        public override object ReadJson(JsonReader reader, Type type, object existing, JsonSerializer serializer)
+        {
+            return reader.Value == null ? null : Convert((string)reader.Value, type);
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    /// <summary>Attaches a component as the scene would hold it, with the FIELD VALUE pairs that follow set before its Start.</summary>
+    static void Add(GameObject go, List<string> a)
+    {
+        Component c = Engine.AddPlaceholder(go, Engine.FindType(a[2]));
+        for (int i = 3; i + 1 < a.Count; i += 2)
+        {
+            SetField(c, a[i], a[i + 1]);
+        }
+    }
+
     /// <summary>Sets a field or property of a component, as the inspector would.</summary>
     static void Set(GameObject go, string componentField, string value)
     {
         string[] parts = componentField.Split('.');
-        Component c = go.GetComponent(Engine.FindType(parts[0]));
-        FieldInfo f = c.GetType().GetField(parts[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        SetField(go.GetComponent(Engine.FindType(parts[0])), parts[1], value);
+    }
+
+    static void SetField(Component c, string name, string value)
+    {
+        FieldInfo f = c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         if (f != null)
         {
             f.SetValue(c, Convert(value, f.FieldType));
             return;
         }
-        PropertyInfo p = c.GetType().GetProperty(parts[1]);
+        PropertyInfo p = c.GetType().GetProperty(name);
         p.SetValue(c, Convert(value, p.PropertyType), null);
     }
 
@@ -248,6 +319,7 @@ public static class Program
         {
             sb.Append(Describe(c));
         }
+        if (t.localScale != Vector3.one) sb.Append(string.Format(CultureInfo.InvariantCulture, " scale {0:0.###},{1:0.###},{2:0.###}", t.localScale.x, t.localScale.y, t.localScale.z));
         Console.WriteLine(sb);
         foreach (Transform child in t)
         {
@@ -260,10 +332,22 @@ public static class Program
         if (c is UILabel) return " [label \"" + ((UILabel)c).text + "\"]";
         if (c is UISprite) return " [sprite " + ((UISprite)c).spriteName + "]";
         if (c is UIInput) return " [input \"" + ((UIInput)c).value + "\"]";
-        if (c is UITexture) return " [texture " + (((UITexture)c).mainTexture == null ? "none" : ((UITexture)c).mainTexture.width + "x" + ((UITexture)c).mainTexture.height) + "]";
+        if (c is UITexture)
+        {
+            Texture tex = ((UITexture)c).mainTexture;
+            return " [texture " + (tex == null ? "none" : (tex.name == "" ? "" : tex.name + " ") + tex.width + "x" + tex.height) + "]";
+        }
         Spine.Unity.SkeletonAnimation sa = c as Spine.Unity.SkeletonAnimation;
         if (sa != null) return " [spine " + (sa.skeletonDataAsset == null ? "" : sa.skeletonDataAsset.name + " ") + string.Join(",", sa.state.Current.Select(e => e.Animation)) + "]";
+        Camera cam = c as Camera;
+        if (cam != null) return " [camera " + cam.rect + " size " + cam.orthographicSize.ToString(CultureInfo.InvariantCulture) + (cam.enabled ? "" : " off") + "]";
         if (c is Transform) return "";
+        if (c is UIPanel && ((UIPanel)c).depth != 0) return " <UIPanel depth " + ((UIPanel)c).depth + ">";
+        if (c is TweenPosition)
+        {
+            Vector3 p = c.transform.localPosition;
+            return string.Format(CultureInfo.InvariantCulture, " <TweenPosition at {0:0.#},{1:0.#},{2:0.#}>", p.x, p.y, p.z);
+        }
         return " <" + c.GetType().Name + ">";
     }
 }

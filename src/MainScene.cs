@@ -727,6 +727,7 @@ public class MainScene :  SceneClass {
 		if(gameManager.isConnected)
 		{
 			gameManager.bdBluetooth.DisconnectDevice ();
+			gameManager.isConnected = false;
 		}
 		
 		ScanDevice ();

@@ -1,12 +1,18 @@
 // Stand-in for the Bluetooth plugin com.bdlib.bdbluetooth.BDBluetooth: scans for the brushes the
-// Player put in range, connects to one by address, forwards its packets and reports when it drops.
+// Player put in range (heard one a frame, while the scan lasts), connects to one by address,
+// forwards its packets and reports when it drops.
 // Answers go to Default_Callback as JSON ({"result_type":"scan"|"connect"|"disconnect"|"rx",...}),
 // and init to Init_Callback("success").
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
 namespace Devices
 {
     public class BluetoothPlugin : PhonePlugin
     {
         bool scanning;
+        int scan;           // counts the scans, so a stopped scan's brushes are not reported
         string connected;   // address of the brush connected now
         string wanted;      // address the game connected to and has not disconnected
 
@@ -24,10 +30,7 @@ namespace Devices
                     break;
                 case "startScan":
                     scanning = true;
-                    foreach (Brush brush in Phone.Brushes)
-                    {
-                        Answer("Default_Callback", Scan(brush));
-                    }
+                    Report(Phone.Brushes.ToList(), 0, ++scan);
                     break;
                 case "stopScan":
                     scanning = false;
@@ -73,6 +76,19 @@ namespace Devices
                 Answer("Default_Callback", Json("disconnect", brush == null ? "" : brush.name, connected));
                 connected = null;
             }
+        }
+
+        /// <summary>Reports the brushes already in range, one a frame, while this scan lasts.</summary>
+        void Report(List<Brush> brushes, int i, int number)
+        {
+            Engine.Later(() =>
+            {
+                if (scanning && scan == number && i < brushes.Count)
+                {
+                    bridge.Deliver("Default_Callback", Scan(brushes[i]));
+                    Report(brushes, i + 1, number);
+                }
+            });
         }
 
         internal void Near(Brush brush)

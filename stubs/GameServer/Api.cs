@@ -15,14 +15,15 @@ namespace GameServer
 
         /// <summary>
         /// Reads the data file, or starts an empty one. Its parts: "devices" (device_id to the
-        /// device's current user_id), "accounts", "settings" (by user_id), "orders", "sessions"
-        /// (seeded by hand: {"user_id","date":"yyyy-MM-dd","time":"HH:MM:SS","score"}) and
-        /// "next_user_id".
+        /// device's current user_id), "accounts", "deleted" (deleted accounts, whose ids stay valid
+        /// for the device's session), "settings" (by user_id), "orders", "sessions" (seeded by
+        /// hand: {"user_id","date":"yyyy-MM-dd","time":"HH:MM:SS","score"}), "next_user_id" and
+        /// "next_upload".
         /// </summary>
         void Load()
         {
             data = File.Exists(dataFile) ? JObject.Parse(File.ReadAllText(dataFile)) : new JObject();
-            foreach (string part in new[] { "devices", "settings", "accounts", "orders", "sessions" })
+            foreach (string part in new[] { "devices", "settings", "accounts", "deleted", "orders", "sessions" })
             {
                 if (data[part] == null)
                 {
@@ -30,6 +31,7 @@ namespace GameServer
                 }
             }
             data["next_user_id"] = data["next_user_id"] ?? 1;
+            data["next_upload"] = data["next_upload"] ?? 1;
             Save();
         }
 
@@ -48,7 +50,8 @@ namespace GameServer
             string userId = Get(p, "user_id");
             string eId = Get(p, "e_id");
             JObject user = userId == "" ? null : Accounts().FirstOrDefault(a => (string)a["user_id"] == userId);
-            if (eId != "" && (user == null || (string)user["e_id"] != eId))
+            JObject issued = user ?? ((JArray)data["deleted"]).OfType<JObject>().FirstOrDefault(a => (string)a["user_id"] == userId);
+            if (eId != "" && (issued == null || (string)issued["e_id"] != eId))
             {
                 return INVALID_USER;
             }
@@ -115,7 +118,8 @@ namespace GameServer
                     return user == null ? NOT_EXISTS : SUCCESS;
 
                 case "user/update":
-                    return Change(Find(device, Get(p, "user_name")) ?? user, p);
+                    // A new name is the device's current account renamed, the one last selected.
+                    return Change(Find(device, Get(p, "user_name")) ?? Current(device), p);
 
                 case "user/userAccountUpdate":
                     return Change(Find(device, Get(p, "preUser_name")), p);
@@ -127,6 +131,7 @@ namespace GameServer
                         return NOT_EXISTS;
                     }
                     account.Remove();  // The device's current account falls back in Current.
+                    ((JArray)data["deleted"]).Add(account);
                     Save();
                     return SUCCESS;
 
@@ -158,12 +163,14 @@ namespace GameServer
                     return SUCCESS;
 
                 case "score/getRankList":
-                    if (user == null)
+                    // The user is the session's device's current account, the one last selected.
+                    account = issued == null ? null : Current((string)issued["device_id"]);
+                    if (account == null)
                     {
                         return NOT_EXISTS;
                     }
                     string today = DateTime.Today.ToString("yyyy-MM-dd", Invariant);
-                    IGrouping<int, JObject> day = Days(userId, today).FirstOrDefault();
+                    IGrouping<int, JObject> day = Days((string)account["user_id"], today).FirstOrDefault();
                     result = new JObject(new JProperty("my_rank", Row(DateTime.Today.Day, day == null ? new List<JObject>() : day.ToList())));
                     return SUCCESS;
 
@@ -172,11 +179,12 @@ namespace GameServer
                     {
                         return FAIL;
                     }
-                    string name = userId != "" ? userId : Get(p, "filename");
-                    name = new string(name.Select(c => char.IsLetterOrDigit(c) || c == '-' || c == '_' ? c : '_').ToArray());
-                    string relative = "upload/profile/" + (name == "" ? "profile" : name) + ".png";
+                    // Each picture gets its own name, so a new one never replaces another account's.
+                    string relative = "upload/profile/" + data["next_upload"] + ".png";
+                    data["next_upload"] = (int)data["next_upload"] + 1;
                     Directory.CreateDirectory(Path.Combine(dataDir, "upload", "profile"));
                     File.WriteAllBytes(Path.Combine(dataDir, relative), upload);
+                    Save();
                     result = relative;
                     return SUCCESS;
 

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -171,6 +172,9 @@ namespace GameServer
                 p = ParsePairs(Decrypt(q.Replace(' ', '+')), false);
             }
 
+            // One line a request, so a tester sees what arrived (the decrypted parameters).
+            Console.WriteLine("[server] " + request.HttpMethod + " /" + path + " " + string.Join("&", p.Select(pair => pair.Key + "=" + pair.Value))
+                + (upload != null ? " uploadFile=" + upload.Length + " bytes" : ""));
             JToken result;
             int code = Route(path, p, upload, out result);
             if (code < 0)
@@ -261,7 +265,6 @@ namespace GameServer
                 if (name.Groups[1].Value == "uploadFile")
                 {
                     upload = bytes;
-                    form["filename"] = Regex.Match(part.Substring(0, headEnd), "filename=\"?([^\";\r\n]*)").Groups[1].Value;
                 }
                 else
                 {

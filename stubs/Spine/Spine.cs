@@ -130,8 +130,10 @@ namespace Spine.Unity
             get { return animationName; }
             set
             {
+                // The state is made first, so a first set starts the animation once, not twice.
+                AnimationState current = state;
                 animationName = value;
-                state.SetAnimation(0, value, loop);
+                current.SetAnimation(0, value, loop);
             }
         }
 

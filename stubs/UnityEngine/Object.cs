@@ -193,7 +193,9 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             Component c = components.FirstOrDefault(type.IsInstanceOfType);
-            if (c == null && !isAsset && !type.IsAbstract && typeof(Component).IsAssignableFrom(type))
+            // An NGUI object draws one widget (label, sprite or texture): one that has a widget holds no other.
+            bool otherWidget = typeof(UIWidget).IsAssignableFrom(type) && components.Any(x => x is UIWidget);
+            if (c == null && !isAsset && !type.IsAbstract && typeof(Component).IsAssignableFrom(type) && !otherWidget)
             {
                 c = Engine.Add(this, type, true);
             }
@@ -261,11 +263,16 @@ namespace UnityEngine
         {
             string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
             GameObject root = Engine.LiveObjects().FirstOrDefault(g => g.transform.parent == null && g.name == parts[0] && g.activeSelf);
+            if (root == null && parts[0].EndsWith("(Clone)"))
+            {
+                return null;
+            }
             if (root == null)
             {
                 root = new GameObject(parts[0]);
             }
-            return parts.Length > 1 ? root.transform.Find(parts[1]).gameObject : root;
+            Transform found = parts.Length > 1 ? root.transform.Find(parts[1]) : root.transform;
+            return found == null ? null : found.gameObject;
         }
 
         internal override void DestroyNow()
@@ -449,7 +456,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Finds the child at a path; each missing part stands for what the missing scene or prefab
-        /// would hold, and is made as a blank placeholder.
+        /// would hold, and is made as a blank placeholder. A clone is never in a scene or prefab,
+        /// only where Instantiate put it, so a missing one is not found.
         /// </summary>
         public Transform Find(string path)
         {
@@ -457,6 +465,10 @@ namespace UnityEngine
             foreach (string part in path.Split('/'))
             {
                 Transform next = node.children.FirstOrDefault(c => c.name == part);
+                if (next == null && part.EndsWith("(Clone)"))
+                {
+                    return null;
+                }
                 if (next == null)
                 {
                     GameObject go = new GameObject(part);
