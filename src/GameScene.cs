@@ -154,8 +154,8 @@ public class GameScene : SceneClass
             stepTimer = stepTimer8;
                 
             stepScore.Add(step1Score8);
-            stepScore.Add(step1Score8);
-            stepScore.Add(step1Score8);
+            stepScore.Add(step2Score8);
+            stepScore.Add(step3Score8);
             
             userInfo = new JSONClass();
             userInfo["age"] = "2";

@@ -1134,6 +1134,7 @@ public class MainScene :  SceneClass {
 				
 				Debug.Log ("error: " + w.error);
 			}
+			isNewProfile = false;
 		}
 		
 		ClosePopup ();

@@ -109,6 +109,7 @@ public class AccountTests
 
             world.Run(Ok);
             AddAccount(world, "Jun", "8");
+            Assert.Equal("", (string)world.Data()["accounts"][1]["profile_url"]);
             world.Run("call UserId_btnModify \"" + Grid + "/#0/btnModify\"", "wait 0.5", "input " + Register + "txtName Minah",
                 "input " + Register + "txtAge 6", "call btnRegisterUser_Click", "wait 0.5", Ok);
             Assert.Equal(new[] { "Minah", "Jun" }, Rows());

@@ -180,6 +180,13 @@ public class GameTests
             StartGame(w);
             Assert.Equal("20", Text(w, Timer));
             Assert.Equal("boy_f_1", Anim(w, "GameScene/panelGuide/imgChar"));
+            // A front step takes the front table of age 8: its half star at stroke 6.
+            stars = GameObject.Find("GameScene/starGrid").transform;
+            Until(w, () => Game.curStep == 5, 120);
+            w.Run("wait 3", "key A", "key A", "key A", "key A", "key A");
+            int before = stars.childCount;
+            w.Run("key A");
+            Assert.Equal(before + 1, stars.childCount);
         }
     }
 
