@@ -11,7 +11,7 @@ using UnityEngine;
 [Serializable]
 public class InvBaseItem
 {
-    public enum Slot { None, Head, Body, Hands, Feet, MainHand, OffHand, Trinket }
+    public enum Slot { None, Head, Feet, MainHand }
 
     public int id16;
     public string name = "";
@@ -30,18 +30,11 @@ public class InvGameItem
 
     public Quality quality = Quality.Sturdy;
     public int itemLevel = 1;
-    int mId;
     InvBaseItem mBaseItem;
 
     public InvGameItem(int id, InvBaseItem baseItem)
     {
-        mId = id;
         mBaseItem = baseItem;
-    }
-
-    public int id
-    {
-        get { return mId; }
     }
 
     public InvBaseItem baseItem

@@ -23,8 +23,8 @@ namespace UnityEngine
     }
 
     public enum RuntimePlatform { Android }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum SystemLanguage { Chinese, ChineseSimplified, ChineseTraditional, English, German, Japanese, Korean, Portuguese, Spanish, Unknown }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
+    public enum SystemLanguage { Chinese, English, German, Japanese, Korean, Portuguese, Spanish, Unknown }
 
     public static class Application
     {
@@ -116,14 +116,13 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None, A, Escape, Space, Return }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum KeyCode { A, Escape }
+    public enum TouchPhase { Began, Ended }
 
     public struct Touch
     {
         public Vector2 position;
         public TouchPhase phase;
-        public int fingerId;
     }
 
     /// <summary>Keys and touches pressed by the Player last for one frame.</summary>
@@ -256,18 +255,11 @@ namespace UnityEngine
         {
             return values.ContainsKey(key);
         }
-
-        public static void DeleteKey(string key)
-        {
-            values.Remove(key);
-            Save();
-        }
     }
 
     public class TextAsset : Object
     {
         public string text = "";
-        public byte[] bytes = new byte[0];
     }
 
     /// <summary>
@@ -316,7 +308,7 @@ namespace UnityEngine
             }
             else if (typeof(TextAsset).IsAssignableFrom(type) && file != null)
             {
-                asset = new TextAsset { text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
+                asset = new TextAsset { text = File.ReadAllText(file) };
             }
             else if (typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
             {

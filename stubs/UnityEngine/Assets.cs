@@ -109,7 +109,6 @@ namespace UnityEngine
     public class Material : Object
     {
         public Texture mainTexture;
-        public Color color = Color.white;
     }
 
     public class Font : Object { }
@@ -125,15 +124,24 @@ namespace UnityEngine
         public AudioClip clip;
         public bool loop;
         public float volume = 1f;
-        public bool mute;
         float endTime = -1;
-        float pausedLeft = -1;
+        float position;
 
-        /// <summary>The playing position in seconds.</summary>
+        /// <summary>The playing position in seconds; set while stopped or paused, it is where Play starts.</summary>
         public float time
         {
-            get { return endTime >= 0 && clip != null ? clip.length - (endTime - Time.time) : pausedLeft >= 0 && clip != null ? clip.length - pausedLeft : 0; }
-            set { if (clip != null && endTime >= 0) endTime = Time.time + clip.length - value; }
+            get { return endTime >= 0 && clip != null ? clip.length - (endTime - Time.time) : position; }
+            set
+            {
+                if (endTime >= 0 && clip != null)
+                {
+                    endTime = Time.time + clip.length - value;
+                }
+                else
+                {
+                    position = value;
+                }
+            }
         }
 
         public bool isPlaying
@@ -148,21 +156,16 @@ namespace UnityEngine
 
         public void Play()
         {
-            Debug.Log("[audio] " + gameObject.name + " play " + ClipName + (loop ? " (loop)" : ""));
-            endTime = clip == null ? -1 : Time.time + clip.length;
-            pausedLeft = -1;
-        }
-
-        public void PlayOneShot(AudioClip oneShot)
-        {
-            Debug.Log("[audio] " + gameObject.name + " play " + (oneShot == null ? "(none)" : oneShot.name));
+            Debug.Log("[audio] " + gameObject.name + " play " + ClipName + (loop ? " (loop)" : "") + (position > 0 ? " from " + position.ToString("0.##") + " s" : ""));
+            endTime = clip == null ? -1 : Time.time + clip.length - position;
+            position = 0;
         }
 
         public void Stop()
         {
             Debug.Log("[audio] " + gameObject.name + " stop " + ClipName);
             endTime = -1;
-            pausedLeft = -1;
+            position = 0;
         }
 
         public void Pause()
@@ -170,44 +173,24 @@ namespace UnityEngine
             Debug.Log("[audio] " + gameObject.name + " pause " + ClipName);
             if (isPlaying)
             {
-                pausedLeft = endTime - Time.time;
+                position = time;
                 endTime = -1;
             }
         }
-
-        public void UnPause()
-        {
-            Debug.Log("[audio] " + gameObject.name + " resume " + ClipName);
-            if (pausedLeft >= 0)
-            {
-                endTime = Time.time + pausedLeft;
-                pausedLeft = -1;
-            }
-        }
     }
 
-    public class AudioListener : Behaviour
-    {
-        public static float volume = 1f;
-    }
+    public class AudioListener : Behaviour { }
 
     public class Collider : Component
     {
         public bool enabled = true;
     }
 
-    public class BoxCollider : Collider
-    {
-        public Vector3 size = Vector3.one;
-        public Vector3 center;
-    }
+    public class BoxCollider : Collider { }
 
     public class Collider2D : Behaviour { }
 
-    public class BoxCollider2D : Collider2D
-    {
-        public Vector2 size = Vector2.one;
-    }
+    public class BoxCollider2D : Collider2D { }
 
     /// <summary>World units are pixels; the main camera covers the whole screen.</summary>
     public class Camera : Behaviour
@@ -234,11 +217,6 @@ namespace UnityEngine
         }
 
         public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            return p;
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 p)
         {
             return p;
         }
