@@ -916,8 +916,8 @@ public class GameScene : SceneClass
             Debug.Log("=============GameScene.ProcessStep==========StepFrontBottomLeft==>");
             soundManager.PlaySFX("Sounds/ment_" + (gameManager.lang) + "/10", false);
             // The front steps switch back to the front-facing character. Here gender 0 gets the
-            // "boy_1" animation, and any other value gets "girl_1".
-            if (userInfo["gender"].AsInt == 0) {
+            // "girl_1" animation, and any other value gets "boy_1", as in Start.
+            if (userInfo["gender"].AsInt != 0) {
                 imgChar.GetComponent<SkeletonAnimation>().AnimationName = "boy_1";
             } else {
                 imgChar.GetComponent<SkeletonAnimation>().AnimationName = "girl_1";
@@ -977,7 +977,7 @@ public class GameScene : SceneClass
             panelGargle.gameObject.SetActive(false);
             yield return null;
             
-            if (userInfo["gender"].AsInt == 0) {
+            if (userInfo["gender"].AsInt != 0) {
                 imgChar.GetComponent<SkeletonAnimation>().AnimationName = "boy_1";
             } else {
                 imgChar.GetComponent<SkeletonAnimation>().AnimationName = "girl_1";
@@ -996,7 +996,7 @@ public class GameScene : SceneClass
             // isGameReady is set early so the rinse timer runs while its animation and sounds
             // play.
             isGameReady = true;
-            if (userInfo["gender"].AsInt == 0) {
+            if (userInfo["gender"].AsInt != 0) {
                 imgCharOutside.GetComponent<SkeletonAnimation>().AnimationName = "boy_water_12";
             } else {
                 imgCharOutside.GetComponent<SkeletonAnimation>().AnimationName = "girl_water_12";
@@ -1018,7 +1018,7 @@ public class GameScene : SceneClass
             break;
             case (int)SceneStep.StepResult:
             Debug.Log("=============GameScene.ProcessStep==========StepResult==>");
-            if (userInfo["gender"].AsInt == 0) {
+            if (userInfo["gender"].AsInt != 0) {
                 imgCharOutside.GetComponent<SkeletonAnimation>().AnimationName = "boy";
             } else {
                 imgCharOutside.GetComponent<SkeletonAnimation>().AnimationName = "girl";

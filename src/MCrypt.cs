@@ -81,8 +81,8 @@ public class MCrypt
                 
         MemoryStream srcStream = new MemoryStream(encryptedBytes);
         CryptoStream objcryptostream = new CryptoStream(srcStream, objtransform, CryptoStreamMode.Read);
-        objcryptostream.Read(decrypedBytes, 0, decrypedBytes.Length);        
+        int decrypedLength = objcryptostream.Read(decrypedBytes, 0, decrypedBytes.Length);        
         
-        return System.Text.Encoding.UTF8.GetString(decrypedBytes);        
+        return System.Text.Encoding.UTF8.GetString(decrypedBytes, 0, decrypedLength);        
     }
 }

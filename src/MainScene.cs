@@ -180,6 +180,7 @@ public class MainScene :  SceneClass {
 			Destroy(grid.transform.GetChild(i).gameObject);
 		}
 		grid.Reposition();
+		user_nameList.Clear();
 		
 		yield return new WaitForEndOfFrame();
 		GameObject go_lbUserIdPrefab  = Resources.Load("Prefabs/lbUserId") as GameObject;
@@ -761,7 +762,7 @@ public class MainScene :  SceneClass {
 			Debug.Log ("=============MainScene._RefreshDeviceList()==========deviceList != null 222");
 			for (int i=0;i<deviceList.Count;i++) {
 				// Only devices whose name contains "Keeper" are listed. The index passed to the
-				// handlers is the position in deviceList, not in the grid.
+				// handlers is the position in deviceList; they find their row from the sender.
 				if (deviceList[i]["name"].Value.IndexOf("Keeper") == -1) {
 					continue;
 				}
@@ -821,7 +822,7 @@ public class MainScene :  SceneClass {
 		UIGrid grid = panelBluetooth.transform.Find("Scroll View/Grid").GetComponent<UIGrid>();
 		
 		// Saves the typed label under the device's advertised name, so it survives later scans.
-		PlayerPrefs.SetString (deviceList [index] ["name"].Value, grid.GetChild (index).Find ("Input").GetComponent<UIInput> ().value);
+		PlayerPrefs.SetString (deviceList [index] ["name"].Value, UIInput.current.value);
 		PlayerPrefs.Save();
 		
 		Debug.Log("=============MainScene.btnNameChange_Click()==========end");
@@ -857,7 +858,7 @@ public class MainScene :  SceneClass {
 			if (gameManager.lastDevice == deviceList[index]["address"].Value)
 			{
 				bdBluetooth.DisconnectDevice ();
-				grid.transform.GetChild(index).GetChild(0).GetComponent<UISprite>().spriteName = "connect";
+				sender.transform.parent.GetChild(0).GetComponent<UISprite>().spriteName = "connect";
 				gameManager.isConnected = false;
 			}
 			isWorking = false;
@@ -875,7 +876,7 @@ public class MainScene :  SceneClass {
 			{
 				JSONNode tempResult = JSON.Parse(result);
 				// Callbacks may report "connect" or "disconnect" at any later time. The sprite of
-				// row index follows them.
+				// the tapped row follows them.
 				if (tempResult["result_type"].Value == "connect")
 				{
 					gameManager.isConnected = true;
@@ -884,11 +885,11 @@ public class MainScene :  SceneClass {
 
 					if (gameManager.isConnected)
 					{
-						grid.transform.GetChild(index).GetChild(0).GetComponent<UISprite>().spriteName = "connect_ok";
+						sender.transform.parent.GetChild(0).GetComponent<UISprite>().spriteName = "connect_ok";
 						StartCoroutine (MessageBox (languageManager.RawTextDatabase["연결되었습니다."], DefineClass.MessageBoxType.MB_OK,"예","아니요"));
 						
 					}else{
-						grid.transform.GetChild(index).GetChild(0).GetComponent<UISprite>().spriteName = "connect";
+						sender.transform.parent.GetChild(0).GetComponent<UISprite>().spriteName = "connect";
 						StartCoroutine (MessageBox (languageManager.RawTextDatabase["연결실패"], DefineClass.MessageBoxType.MB_OK,"예","아니요"));
 
 					}
@@ -899,9 +900,9 @@ public class MainScene :  SceneClass {
 					
 					if (gameManager.isConnected)
 					{
-						grid.transform.GetChild(index).GetChild(0).GetComponent<UISprite>().spriteName = "connect_ok";
+						sender.transform.parent.GetChild(0).GetComponent<UISprite>().spriteName = "connect_ok";
 					}else{
-						grid.transform.GetChild(index).GetChild(0).GetComponent<UISprite>().spriteName = "connect";
+						sender.transform.parent.GetChild(0).GetComponent<UISprite>().spriteName = "connect";
 					}
 				}
 			}

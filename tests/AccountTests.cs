@@ -63,7 +63,7 @@ public class AccountTests
             }
             world.Run("call btnPlusAccount");
             Assert.Equal("You can't add any more accounts.", Message());
-            world.Run(Ok, "call UserId_Click \"" + Grid + "/#4\"", "wait 0.5");
+            world.Run(Ok, "call btnUserIdClose", "call btnUserId", "wait 0.5", "call UserId_Click \"" + Grid + "/#4\"", "wait 0.5");
             Assert.Equal("Chan", PlayerPrefs.GetString("account"));
             Assert.Equal("5", GameManager.Instance.user_id);
 
@@ -73,13 +73,17 @@ public class AccountTests
             Assert.Equal(new[] { "Mina", "Jun", "Ara", "Bo" }, Rows());
             Assert.Equal("Mina", GameManager.Instance.userInfo["user_name"].Value);
             Assert.DoesNotContain(world.Data()["accounts"], a => (string)a["user_name"] == "Chan");
-            world.Run(Ok, "call btnUserIdClose", "wait 0.1");
+            // The list opened many times: the deleted name can be taken again.
+            world.Run(Ok);
+            AddAccount(world, "Chan", "6");
+            Assert.Equal(new[] { "Mina", "Jun", "Ara", "Bo", "Chan" }, Rows());
+            world.Run("call btnUserIdClose", "wait 0.1");
             Assert.False(GameObject.Find("MainScene/panelUserId").activeSelf);
 
             world.Seed(d => d["accounts"][3]["user_name"] = "Boa");
             world.Restart("MainScene");
             world.Run("wait 1", "call btnUserId", "wait 0.5");
-            Assert.Equal(new[] { "Mina", "Jun", "Ara", "Boa" }, Rows());
+            Assert.Equal(new[] { "Mina", "Jun", "Ara", "Boa", "Chan" }, Rows());
         }
     }
 

@@ -13,7 +13,7 @@ public class CoreTests
         string key = "YOUR_AES_KEY_HERE_32_BYTES_LONG!", iv = "YOUR_AES_IV_HERE_32_BYTES_LONG!!";
         string secret = mCrypt.EncryptAES256(key, iv, "device_id=abc&user_name=지민");
         Assert.Equal(44, secret.Length);
-        Assert.Equal("device_id=abc&user_name=지민", mCrypt.DecryptAES256(key, iv, secret).TrimEnd('\0'));
+        Assert.Equal("device_id=abc&user_name=지민", mCrypt.DecryptAES256(key, iv, secret));
     }
 
     [Fact]

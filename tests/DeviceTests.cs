@@ -40,9 +40,10 @@ public class DeviceTests
             Assert.Equal(new[] { "Keeper 7", "Keeper 2" }, Rows(world));
             Assert.False(GameObject.Find("MainScene/panelBluetooth/lblNoDevice").activeSelf);
 
-            world.Run("input " + Row + "/Input\" Minji", "call btnRefreshDevice_Click", "wait 1");
-            Assert.Equal(new[] { "Minji", "Keeper 2" }, Rows(world));
-            Assert.Equal("Minji", PlayerPrefs.GetString("Keeper 7"));
+            // The second row is the third device heard.
+            world.Run("input \"" + Grid + "/#1/Input\" Minji", "call btnRefreshDevice_Click", "wait 1");
+            Assert.Equal(new[] { "Keeper 7", "Minji" }, Rows(world));
+            Assert.Equal("Minji", PlayerPrefs.GetString("Keeper 2"));
         }
     }
 
@@ -66,7 +67,7 @@ public class DeviceTests
     {
         using (World world = new World("MainScene"))
         {
-            world.Run("wait 2", "bt near \"Keeper 2\" CC:03", "call btnDevice_Click", "wait 1", "click " + Row + "/btnConnect\"", "wait 1");
+            world.Run("wait 2", "bt near \"Galaxy Buds\" BB:03", "bt near \"Keeper 2\" CC:03", "call btnDevice_Click", "wait 1", "click " + Row + "/btnConnect\"", "wait 1");
             Assert.Equal(new[] { "Keeper 2" }, Rows(world));
             Assert.True(GameManager.Instance.isConnected);
             Assert.Equal("CC:03", PlayerPrefs.GetString("lastDevice"));

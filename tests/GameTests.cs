@@ -118,6 +118,10 @@ public class GameTests
             {
                 Until(w, () => Game.curStep == step, 20);
                 Assert.Equal(texts[step - 1], Text(w, "GameScene/panelUI/lblInfo"));
+                if (step == 5)
+                {
+                    Assert.Equal("girl_1", Anim(w, "GameScene/panelGuide/imgChar"));
+                }
                 log += w.Log();
                 Assert.Contains("play Sounds/ment_en/" + voices[step - 1], log);
                 w.Run("wait 3");
@@ -142,6 +146,7 @@ public class GameTests
             Assert.Equal("60", Text(w, Result + "/lblScore"));
             Assert.Equal("Great job!", Text(w, Result + "/lblResult"));
             Assert.Equal("2grade", Anim(w, Result + "/saResult"));
+            Assert.Equal("girl", Anim(w, "GameScene/panelGuide/imgCharOutside"));
             Assert.Contains("play Sounds/ment_en/15", log);
         }
     }
@@ -183,6 +188,7 @@ public class GameTests
             // A front step takes the front table of age 8: its half star at stroke 6.
             stars = GameObject.Find("GameScene/starGrid").transform;
             Until(w, () => Game.curStep == 5, 120);
+            Assert.Equal("boy_1", Anim(w, "GameScene/panelGuide/imgChar"));
             w.Run("wait 3", "key A", "key A", "key A", "key A", "key A");
             int before = stars.childCount;
             w.Run("key A");
