@@ -18,6 +18,11 @@ public class AccountTests
         return GameObject.Find(grid).transform.Cast<Transform>().Select(t => t.GetComponent<UILabel>().text).ToArray();
     }
 
+    static string[] Marked()
+    {
+        return GameObject.Find(Grid).transform.Cast<Transform>().Where(t => t.GetChild(1).gameObject.activeSelf).Select(t => t.GetComponent<UILabel>().text).ToArray();
+    }
+
     /// <summary>The text of the message box on top, or null when none is shown.</summary>
     static string Message()
     {
@@ -63,27 +68,35 @@ public class AccountTests
             }
             world.Run("call btnPlusAccount");
             Assert.Equal("You can't add any more accounts.", Message());
-            world.Run(Ok, "call btnUserIdClose", "call btnUserId", "wait 0.5", "call UserId_Click \"" + Grid + "/#4\"", "wait 0.5");
+            world.Run(Ok, "call UserId_Click \"" + Grid + "/#4\"", "wait 0.5");
             Assert.Equal("Chan", PlayerPrefs.GetString("account"));
             Assert.Equal("5", GameManager.Instance.user_id);
 
+            // Opened again, only the saved account is marked; deleting another row keeps it.
+            world.Run("call btnUserIdClose", "call btnUserId", "wait 0.5");
+            Assert.Equal(new[] { "Chan" }, Marked());
+            world.Run("call UserId_btnDelete \"" + Grid + "/#3/btnDelete\"", "wait 0.5", Ok);
+            Assert.Equal(new[] { "Chan" }, Marked());
+            Assert.Equal("5", GameManager.Instance.user_id);
+
             // The selected one, whose ids the session carries, deleted: the first row takes over.
-            world.Run("call UserId_btnDelete \"" + Grid + "/#4/btnDelete\"", "wait 0.5");
+            world.Run("call UserId_btnDelete \"" + Grid + "/#3/btnDelete\"", "wait 0.5");
             Assert.Equal("The account has been deleted.", Message());
-            Assert.Equal(new[] { "Mina", "Jun", "Ara", "Bo" }, Rows());
+            Assert.Equal(new[] { "Mina", "Jun", "Ara" }, Rows());
+            Assert.Equal(new[] { "Mina" }, Marked());
             Assert.Equal("Mina", GameManager.Instance.userInfo["user_name"].Value);
             Assert.DoesNotContain(world.Data()["accounts"], a => (string)a["user_name"] == "Chan");
             // The list opened many times: the deleted name can be taken again.
             world.Run(Ok);
             AddAccount(world, "Chan", "6");
-            Assert.Equal(new[] { "Mina", "Jun", "Ara", "Bo", "Chan" }, Rows());
+            Assert.Equal(new[] { "Mina", "Jun", "Ara", "Chan" }, Rows());
             world.Run("call btnUserIdClose", "wait 0.1");
             Assert.False(GameObject.Find("MainScene/panelUserId").activeSelf);
 
-            world.Seed(d => d["accounts"][3]["user_name"] = "Boa");
+            world.Seed(d => d["accounts"][2]["user_name"] = "Arin");
             world.Restart("MainScene");
             world.Run("wait 1", "call btnUserId", "wait 0.5");
-            Assert.Equal(new[] { "Mina", "Jun", "Ara", "Boa", "Chan" }, Rows());
+            Assert.Equal(new[] { "Mina", "Jun", "Arin", "Chan" }, Rows());
         }
     }
 
@@ -177,7 +190,7 @@ public class AccountTests
             world.Run("wait 1");
             AddAccount(world, "Mina", "5");
             world.Seed(d => d["sessions"] = new JArray(Session(now, 1, "08:00:00", 20), Session(now, 2, "20:00:00", 55), Session(now, 2, "08:00:00", 10),
-                Session(now, 3, "07:05:00", 40), Session(now, 3, "12:10:00", 30), Session(now, 3, "19:45:00", 90), Session(now, 3, "21:00:00", 5),
+                Session(now, 3, "07:05:00", 40), Session(now, 3, "12:10:00", 30), Session(now, 3, "19:45:00", 90), Session(now, 3, "21:00:00", 5), Session(now, 4, "08:00:00", 0),
                 Session(last, 1, "09:30:00", 71)));
             world.Run("call btnMainCalendar", "wait 1");
 
@@ -187,11 +200,13 @@ public class AccountTests
             Assert.Equal("5y Mina", world.Get<UILabel>(Current + "lblName").text);
             Assert.Equal(new[] { "1_1star", "2_2star", "3_3star" }, new[] { Star(Current + "Grid", blanks), Star(Current + "Grid", blanks + 1), Star(Current + "Grid", blanks + 2) });
             Assert.Equal("3_1star", Star(Prev + "Grid", lastBlanks));
+            // Only days with a score above 0 show their star.
+            Assert.Equal(new[] { true, true, true, false, false }, Enumerable.Range(blanks, 5).Select(i => GameObject.Find(Current + "Grid").transform.GetChild(i).GetChild(0).gameObject.activeSelf));
 
             world.Run("call btnCalanderTween");
             Assert.False(GameManager.Instance.isCurrentCalendar);
             Assert.Equal("back_off", world.Get<UISprite>("MainScene/panelCalendar/Left").spriteName);
-            world.Run("add " + Prev + "Grid/#" + lastBlanks + "/btnDay CalDay", "call " + Prev + "Grid/#" + lastBlanks + "/btnDay:BtnCalDay", "wait 0.5");
+            world.Run("click " + Prev + "Grid/#" + lastBlanks + "/#0", "wait 0.5");
             Assert.Equal(new[] { last.Year + "." + last.Month + ".1 09:30 Score 71" }, DayRows());
             world.Run("call btnCalDayClose", "wait 0.1");
             Assert.Null(DayRows());
@@ -199,8 +214,7 @@ public class AccountTests
             world.Run("call btnPrevCalanderTween");
             Assert.True(GameManager.Instance.isCurrentCalendar);
             Assert.Equal("back", world.Get<UISprite>("MainScene/panelCalendar/Left").spriteName);
-            string day3 = Current + "Grid/#" + (blanks + 2) + "/btnDay";
-            world.Run("add " + day3 + " CalDay", "call " + day3 + ":BtnCalDay", "wait 0.5");
+            world.Run("click " + Current + "Grid/#" + (blanks + 2) + "/#0", "wait 0.5");
             string date = now.Year + "." + now.Month + ".3 ";
             Assert.Equal(new[] { date + "07:05 Score 40", date + "12:10 Score 30", date + "19:45 Score 90" }, DayRows());
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Spine.Unity;
 using UnityEngine;
 using Xunit;
@@ -162,10 +163,15 @@ public class GameTests
             Assert.Equal("20", Text(w, Timer));
             Assert.Equal("boy_f_1", Anim(w, "GameScene/panelGuide/imgChar"));
             Transform stars = GameObject.Find("GameScene/starGrid").transform;
-            for (int i = 1; i <= 11; i++)
+            Transform cells = GameObject.Find("GameScene/panelGuide/imgPoint_OuterBottom/Cells").transform;
+            w.Log();
+            // Each stroke clears the next of the 12 germs; the 13th finds none left.
+            for (int i = 1; i <= 13; i++)
             {
                 w.Run("key A");
                 Assert.Equal(i < 11 ? 0 : 1, stars.childCount);
+                Assert.Equal(i <= 12 ? 1 : 0, w.Log().Split(new[] { "_sarajim" }, StringSplitOptions.None).Length - 1);
+                Assert.Equal(Math.Min(i, 12), cells.Cast<Transform>().Count(c => c.GetComponent<SkeletonAnimation>().AnimationName.EndsWith("_sarajim")));
             }
 
             w.Run("call btnGoMain_Click");

@@ -124,10 +124,14 @@ namespace Spine.Unity
             }
         }
 
-        /// <summary>Setting it plays that animation on track 0, looping as the loop field says.</summary>
+        /// <summary>The animation playing on track 0; setting it plays that one, looping as the loop field says.</summary>
         public string AnimationName
         {
-            get { return animationName; }
+            get
+            {
+                TrackEntry entry = state.GetCurrent(0);
+                return entry == null ? null : entry.Animation;
+            }
             set
             {
                 // The state is made first, so a first set starts the animation once, not twice.

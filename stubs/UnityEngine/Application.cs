@@ -1,6 +1,13 @@
 // Stand-in for Unity's application services (Application, Time, Input, Screen, SystemInfo,
 // PlayerPrefs, Resources, Debug, scene loading, coroutine waits and inspector attributes): the
 // members the game's scripts call. The device is an Android phone whose data folder is on disk.
+// A prefab description (src/Resources/**/*.prefab) has one line a part, "#" lines being comments;
+// "N:" or "N/M:" before a line makes it apply to the child at that position (child M of child N):
+//   Type                         a component of that type
+//   inactive                     the object starts inactive
+//   Type.member = value          the starting value of a field or property of that component
+//   Type.list += Type2.Method    a handler in that list calling Method of the Type2 beside it
+// Instantiate gives a clone the same, pointing at the clone's own components.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -263,7 +270,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Reads src/Resources for real (text files, prefab descriptions listing their components);
+    /// Reads src/Resources for real (text files, prefab descriptions, see the top of this file);
     /// anything else is a blank placeholder of the asked type, since the art is not here.
     /// </summary>
     public static class Resources
@@ -299,10 +306,8 @@ namespace UnityEngine
                 Engine.roots.Remove(prefab);
                 if (file != null)
                 {
-                    foreach (string line in File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l != "" && !l.StartsWith("#")))
-                    {
-                        prefab.AddComponent(Engine.FindType(line));
-                    }
+                    prefab.description = File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l != "" && !l.StartsWith("#")).ToList();
+                    Engine.Describe(prefab);
                 }
                 asset = prefab;
             }

@@ -122,6 +122,7 @@ namespace UnityEngine
         internal List<Component> components = new List<Component>();
         internal bool activeSelfFlag = true;
         internal bool isAsset;
+        internal List<string> description;
         public int layer;
 
         public GameObject(string name)
