@@ -95,7 +95,7 @@ public class ShopPanel : MonoBehaviour
         int t_tempitem = 0;
         int t_itemcount = 0;
         
-        resultData = new JSONClass();
+        resultData = JSON.Parse("[]");
         m_itemselect = 0;           //shop 진입시 항상 첫번째 item 보여줌
         m_statepage = 0;            //페이지 넘겨지른 상태
 

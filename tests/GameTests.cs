@@ -271,9 +271,10 @@ public class GameTests
         {
             ConnectBrush(w);
             StartGame(w);
-            w.Run("wait 1", "key A", "call btnPause_Click", "wait 0.1");
+            w.Run("wait 1", "key A", "call btnPause_Click", "wait 0.3");
             Assert.Equal(0f, Time.timeScale);
             Assert.True(GameObject.Find("GameScene/panelPause").activeSelf);
+            Assert.Equal(Vector3.one, GameObject.Find("GameScene/panelPause").transform.localScale);
             string timer = Text(w, Timer);
             w.Run("key A", "bt rx " + P, "bt rx " + R, "bt rx " + P, "wait 2");
             Assert.Equal(timer, Text(w, Timer));

@@ -1,7 +1,7 @@
 // Stand-in for NGUI's tweens (UITweener with TweenScale, TweenPosition, TweenAlpha) and
 // UIPlayTween: a tween moves its value from `from` to `to` over `duration` seconds of simulated
-// time (after `delay`, shaped by `animationCurve`), plays once forward or backward, then disables
-// itself and runs onFinished.
+// real time, as NGUI's tweens ignore the time scale by default (after `delay`, shaped by
+// `animationCurve`), plays once forward or backward, then disables itself and runs onFinished.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -49,7 +49,7 @@ public abstract class UITweener : MonoBehaviour
 
     void Update()
     {
-        float step = Time.deltaTime;
+        float step = Time.unscaledDeltaTime;
         if (mWaiting)
         {
             mWaited += step;

@@ -189,17 +189,20 @@ namespace SimpleJSON
             }
         }
 
-        /// <summary>Reading past the end gives a missing node; setting past the end appends.</summary>
+        /// <summary>
+        /// The entry at that position. Past the end, an array gives a missing node and appends what
+        /// is set; an object gives null and changes nothing.
+        /// </summary>
         public override JSONNode this[int index]
         {
-            get { return index >= 0 && index < Count ? values[index] : new JSONLazy(this, null, index); }
+            get { return index >= 0 && index < Count ? values[index] : isArray ? new JSONLazy(this, null, index) : null; }
             set
             {
                 if (index >= 0 && index < values.Count)
                 {
                     values[index] = value ?? new JSONData(null, false);
                 }
-                else
+                else if (isArray)
                 {
                     Add(value);
                 }

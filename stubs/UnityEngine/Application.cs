@@ -102,6 +102,7 @@ namespace UnityEngine
     {
         public static float timeScale = 1f;
         public static float deltaTime;
+        public static float unscaledDeltaTime;
         public static float time;
         public static float realtimeSinceStartup;
         public static int frameCount;
@@ -110,6 +111,7 @@ namespace UnityEngine
         {
             timeScale = 1f;
             deltaTime = 0;
+            unscaledDeltaTime = 0;
             time = 0;
             realtimeSinceStartup = 0;
         }
@@ -119,7 +121,8 @@ namespace UnityEngine
             frameCount++;
             deltaTime = timeScale / 60f;
             time += deltaTime;
-            realtimeSinceStartup += 1 / 60f;
+            unscaledDeltaTime = 1 / 60f;
+            realtimeSinceStartup += unscaledDeltaTime;
         }
     }
 
