@@ -158,10 +158,19 @@ public class CalDay : DefineClass
             }
         }
 
-        // When no entry matches, curNum stays -1 and that index is used here as it is.
+        // When no entry matches, for example after a failed request, the panel shows no rows.
+        if (curNum == -1)
+        {
+            yield break;
+        }
         int count = int.Parse(scoreData[curNum]["count"]);
         // The server count is one higher than the number of sessions; a count of 4 gives 3 rows.
         count --;//결과적으로 진료받은 횟수
+        // A count of 1 or less leaves no session to show.
+        if (count < 1)
+        {
+            yield break;
+        }
         
         int score_1 = int.Parse(scoreData[curNum]["score_1"]);
         int score_2 = int.Parse(scoreData[curNum]["score_2"]);

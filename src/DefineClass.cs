@@ -282,15 +282,15 @@ public class DefineClass : MonoBehaviour {
                 blackMask               = (GameObject) Instantiate(Resources.Load("Prefabs/Panel - BlackMask"), Vector3.zero, Quaternion.identity);
                 blackMask.transform.parent = parentNode.transform;
                 blackMask.transform.localScale = new Vector3(1f, 1f, 1f);
-                // The mask is placed one step under the popup, so it dims everything beneath while
-                // the popup stays on top.
-                blackMask.GetComponent<UIPanel>().depth = currentNode.depth - 1;
 
                 if (popupNode.gameObject.name.Contains("MessageBoxPrefab_")) {
                     print("change MessageBox Layer");
                     blackMask.layer     = LayerMask.NameToLayer("MessageBox");
                 }
             }
+            // The mask, new or reused, is placed one step under this popup, so it dims everything
+            // beneath while the popup stays on top.
+            blackMask.GetComponent<UIPanel>().depth = currentNode.depth - 1;
         }
 
         if (blackMask != null) {
@@ -311,11 +311,11 @@ public class DefineClass : MonoBehaviour {
         tweenScale.ResetToBeginning();
         tweenScale.PlayForward();
 
-        // isPopupShow is a single flag for all popups, so closing any popup ends the wait of every
-        // ShowPopup still running.
+        // Waits until this popup itself is closed, so closing another popup above it does not end
+        // this wait.
         yield return new WaitForEndOfFrame();
         isPopupShow             = true;
-        while (isPopupShow) {
+        while (popupList.Contains(popupNode)) {
             yield return null;
         }
     }
@@ -340,8 +340,8 @@ public class DefineClass : MonoBehaviour {
         // not stack another one.
         Destroy(popupList[nPopupCnt].GetComponent<TweenScale>());
         // Only popups built by MessageBox are destroyed; other popups are just hidden and kept for
-        // reuse, and the flag is cleared afterwards so it applies to one close only.
-        if (destroyObject) {
+        // reuse, whichever of them was shown last.
+        if (popupList[nPopupCnt].name.Contains("MessageBoxPrefab_")) {
             Destroy(popupList[nPopupCnt]);
         }
 
@@ -351,9 +351,16 @@ public class DefineClass : MonoBehaviour {
         popupList[nPopupCnt].SetActive(false);
         popupList.RemoveAt(nPopupCnt);
 
-        // The mask paired with this popup is destroyed even when it was found by name and reused.
-        Destroy(blackMaskList[nPopupCnt]);
+        // The mask paired with this popup is destroyed, unless an open popup beneath reused it: then
+        // it goes back under the topmost of those.
+        GameObject closedMask = blackMaskList[nPopupCnt];
         blackMaskList.RemoveAt(nPopupCnt);
+        int nMaskUser       = blackMaskList.LastIndexOf(closedMask);
+        if (closedMask != null && nMaskUser >= 0 && popupList[nMaskUser].activeSelf) {
+            closedMask.GetComponent<UIPanel>().depth = popupList[nMaskUser].GetComponent<UIPanel>().depth - 1;
+        } else {
+            Destroy(closedMask);
+        }
     }
     //================================================
 

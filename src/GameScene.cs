@@ -182,7 +182,7 @@ public class GameScene : SceneClass
         // field read as 0 by AsInt, is decided by this same test.
         if (userInfo["gender"].AsInt == 0) {
             imgChar.GetComponent<SkeletonAnimation>().AnimationName = "girl_f_1";
-            imgCharOutside.GetComponent<SkeletonAnimation>().AnimationName = "boy_b_1";
+            imgCharOutside.GetComponent<SkeletonAnimation>().AnimationName = "girl_b_1";
         } else {
             imgChar.GetComponent<SkeletonAnimation>().AnimationName = "boy_f_1";
             imgCharOutside.GetComponent<SkeletonAnimation>().AnimationName = "boy_b_1";
@@ -395,6 +395,11 @@ public class GameScene : SceneClass
         }
         
         if (!isGameReady) {
+            return;
+        }
+        
+        // The rinse has no score table and no stars.
+        if (curStep == (int)SceneStep.StepGargle2) {
             return;
         }
         
@@ -801,6 +806,8 @@ public class GameScene : SceneClass
             score += tempScore;
             tempScore = 0;
             isScoreAdded = false;
+            // Each step starts with its half star, even when the last one ended before its full star.
+            isHalfStar = false;
             RefreshBrushCount();
             // curTimerIndex was already moved on by Update, so this is the new step's time.
             curTimer = stepTimer[curTimerIndex];

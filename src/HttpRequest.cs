@@ -118,6 +118,10 @@ public class HttpRequest : MonoBehaviour
 
         string encParam = "";
 
+        // Saved before the IDs are appended, so a retry sends the caller's params and adds the IDs
+        // once.
+        prevParam = param;
+
         // The session IDs are appended before encryption, so they are sent inside the encrypted q
         // value.
         if (userId != string.Empty && eId != string.Empty)
@@ -129,10 +133,7 @@ public class HttpRequest : MonoBehaviour
             param = param + "user_id=" + userId + "&e_id=" + eId;
         }
 
-        // Saved after the IDs are appended, so a retry sends the same params and would add the IDs
-        // again.
         prevUrl = url;
-        prevParam = param;
         prevCallback = callback;
         prevIsEncrypt = isEncrypt;
         prevMethod = method;
@@ -157,8 +158,15 @@ public class HttpRequest : MonoBehaviour
         if ((method.Equals("POST")))
         {
             Dictionary<string, string> paramData = new Dictionary<string, string>();
-            // POST always sends encParam, which stays empty when isEncrypt is false.
-            paramData.Add("q", encParam);
+            // POST sends the encrypted q, or without encryption the params as fields.
+            if (isEncrypt)
+            {
+                paramData.Add("q", encParam);
+            }
+            else
+            {
+                paramData = SceneManager.Instance.ParseParam(param);
+            }
             if (debugMode)
             {
                 Debug.Log("HttpRequest(POST): " + url + "?" + param);
@@ -277,8 +285,9 @@ public class HttpRequest : MonoBehaviour
         isDone = true;
         www.Dispose();
 
-        // The callback runs on failure too, with an empty result.
-        if (m_Callback != null)
+        // A failed attempt that SendData will retry does not call back; the last one runs the
+        // callback on failure too, with an empty result.
+        if (m_Callback != null && (!isError || retryCount >= MAX_RETRY_COUNT))
         {
             m_Callback(result);
         }

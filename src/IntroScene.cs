@@ -82,9 +82,9 @@ public class IntroScene : SceneClass
     
     private void EndDelegate(Spine.TrackEntry trackEntry)
     {
-        // The loop goes on track 2 while "start" stays on track 1, so the finished start track no
-        // longer drives the pose once the loop begins.
-        saBg.state.SetAnimation(2, "loop", true);
+        // The loop replaces "start" on track 1, so the finished start track no longer drives the
+        // pose once the loop begins.
+        saBg.state.SetAnimation(1, "loop", true);
         saBg.state.Complete -= EndDelegate;
         saWords.gameObject.SetActive(true);
         // Only kr, zh-CN and jp have their own title animations; every other language code falls

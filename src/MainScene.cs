@@ -593,6 +593,7 @@ public class MainScene :  SceneClass {
 		
 		UITexture tempTexture = panelRegister.transform.Find ("imgProfile/texture").GetComponent<UITexture> ();
 		tempTexture.mainTexture = Resources.Load("Texture/profile_img") as Texture;
+		isNewProfile = false;
 		
 		StartCoroutine (ShowPopup (panelRegister.gameObject, "Panel - BlackMask(Clone)"));
 		isWorking = false;
@@ -970,6 +971,7 @@ public class MainScene :  SceneClass {
 		
 		UISprite imgGender = panelRegister.transform.Find ("lblGender/imgGender").GetComponent<UISprite> ();
 		imgGender.spriteName = gender;
+		isNewProfile = false;
 		
 		if (userInfo["profile_url"].Value != string.Empty) {
 			UITexture tempTexture = panelRegister.transform.Find ("imgProfile/texture").GetComponent<UITexture> ();
@@ -1048,7 +1050,7 @@ public class MainScene :  SceneClass {
 		if (isWorking) {
 			return;
 		}
-		isWorking = false;
+		isWorking = true;
 		
 		StartCoroutine (RegisterUser ());
 	}
@@ -1835,9 +1837,9 @@ public class MainScene :  SceneClass {
 		
 	
 		GO_PanelUsage[0].transform.localPosition = new Vector3(0, 0, 0);
-		GO_PanelUsage[1].transform.localPosition = new Vector3(1154, 0, 0);
-		GO_PanelUsage[2].transform.localPosition = new Vector3(2308, 0, 0);
-		GO_PanelUsage[3].transform.localPosition = new Vector3(3462, 0, 0);
+		GO_PanelUsage[1].transform.localPosition = new Vector3(1310, 0, 0);
+		GO_PanelUsage[2].transform.localPosition = new Vector3(2620, 0, 0);
+		GO_PanelUsage[3].transform.localPosition = new Vector3(3930, 0, 0);
 		
 		// Restores the tween endpoints to the first-press layout and clears Usage_btnonce, so the
 		// next press starts again from the initial offsets.

@@ -112,10 +112,15 @@ public class RawPacket : MonoBehaviour {
         accelAngleX = (float)(System.Math.Atan(accelY / System.Math.Sqrt(System.Math.Pow(accelX, 2) + System.Math.Pow(accelZ, 2))) * RADIANS_TO_DEGREES);
 
         //각 엑셀의 Yaw각도
-        accelAngleZ = (float)(System.Math.Atan(accelZ / System.Math.Sqrt(System.Math.Pow(accelX, 2) + System.Math.Pow(accelZ, 2))) * RADIANS_TO_DEGREES);
+        accelAngleZ = (float)(System.Math.Atan(accelZ / System.Math.Sqrt(System.Math.Pow(accelX, 2) + System.Math.Pow(accelY, 2))) * RADIANS_TO_DEGREES);
 
         //자이로 센서 각도 계산
         int time = System.Environment.TickCount;
+        // The first packet has no earlier one to integrate from, so its dt is 0.
+        if (prevTime == 0)
+        {
+            prevTime = time;
+        }
         // TickCount is in milliseconds, so dt is in seconds.
         float dt = (time - prevTime) / 1000.0f;
 

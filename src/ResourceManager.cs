@@ -26,7 +26,11 @@ public class ResourceManager : MonoBehaviour {
 		
 		if(lookupFileName != string.Empty) {
 			WWW www = new WWW("file://" + lookupFileName);
+			// The clip is taken only once the local file is read in full.
+			while(!www.isDone) {
+			}
 			retValue = www.GetAudioClip(false);
+			www.Dispose();
 		} else {	
 			// Resources.Load returns null when nothing exists under that path, so a total miss
 			// gives the caller null.
@@ -58,7 +62,10 @@ public class ResourceManager : MonoBehaviour {
     		// The 2x2 size is only a starting size, because LoadImage resizes the texture to the
     		// image's real dimensions.
     		retTexture = new Texture2D(2, 2, TextureFormat.RGB24, false);
-    		retTexture.LoadImage(bytes);
+    		// LoadImage reads only PNG and JPG; for any other file the bundled asset is taken.
+    		if(!retTexture.LoadImage(bytes)) {
+    			retTexture = Resources.Load(textureName, typeof(Texture2D)) as Texture2D;
+    		}
 		} else {
 			retTexture = Resources.Load(textureName, typeof(Texture2D)) as Texture2D;
 		}

@@ -88,6 +88,11 @@ public class SceneManager : Singleton<SceneManager> {
 	
 	public void GoBack()
 	{
+		// LoadLevel drops a request made during a running change, so back waits for it to end and
+		// leaves the history as it is.
+		if(isReplacing) {
+			return;
+		}
 		// With an empty history, back goes to MainScene unless that scene is already showing.
 		if(prevSceneList.Count == 0) {
 			if(currentSceneName != "MainScene") {

@@ -15,15 +15,17 @@ public class ShopItem : MonoBehaviour
         WWW www = new WWW(s_url);
         yield return www;
 
-        // The item stays hidden from when the download ends until its texture has been assigned.
+        // The item stays hidden from when the download ends until its texture has been assigned,
+        // and stays so when the download failed.
         gameObject.SetActive(false);    //set active false
 
-        if(www.isDone)
+        if(www.isDone && www.error == null)
         {
             UITexture temp_texture = GetComponent<UITexture>();
             temp_texture.material.mainTexture = www.texture;    //이미지 할당
             gameObject.SetActive(true); //set active
         }
+        www.Dispose();
     }
 
     public Texture getimgTexure()

@@ -322,10 +322,12 @@ public class ShopPanel : MonoBehaviour
         WWW www = new WWW(s_url);
         yield return www;
 
-        if (www.isDone)
+        // A failed download adds nothing.
+        if (www.isDone && www.error == null)
         {
             txList.Add(www.texture);    //이미지 할당
         }
+        www.Dispose();
     }
 
     /// <summary>
@@ -401,6 +403,7 @@ public class ShopPanel : MonoBehaviour
             Singleton<GameManager>.Instance.soundManager.PlaySFX("Sounds/effect/popup_close", false);
 
             goBuyPopup.gameObject.SetActive(false);
+            _main.SetActive(true);
 
             return;
         }, true, "GET"));

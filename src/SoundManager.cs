@@ -108,9 +108,11 @@ public class SoundManager : MonoBehaviour {
 			audioIndex = this.PreloadSFX(soundName);
 		}
 		
-		// Scans forward from the last slot, wrapping after 30, to the first source not playing.
-		// The returned slot index is what StopSFX takes.
-		while(this.sfxSource[this.sfxIndex].GetComponent<AudioSource>().isPlaying) {
+		// Scans forward from the last slot, wrapping after 30, to the first source not playing;
+		// when all 30 play, the slot it started from is taken over. The returned slot index is
+		// what StopSFX takes.
+		int scanned = 0;
+		while(this.sfxSource[this.sfxIndex].GetComponent<AudioSource>().isPlaying && scanned++ < SFX_BUFFER_COUNT) {
 			this.sfxIndex++;
 			if (this.sfxIndex >= SFX_BUFFER_COUNT)
 				this.sfxIndex = 0;
@@ -156,6 +158,9 @@ public class SoundManager : MonoBehaviour {
 			return;
 		
 		isPaused = false;
+		// Music stopped by StopBGM stays stopped.
+		if(this.lastBGMName == string.Empty)
+			return;
 		this.bgmSource.time = this.bgmTime;
 		if(this.isBGMPlaying == false) {
 			this.bgmSource.Play();
@@ -255,10 +260,10 @@ public class SoundManager : MonoBehaviour {
 		
 		this.bgmSource.loop = loop;
 		this.bgmSource.GetComponent<AudioSource>().clip = this.bgmList[audioIndex].audioClip;
-		// While paused, only the clip is set, and ResumeBGM starts it later.
+		// While paused, only the clip is set, and ResumeBGM starts it later from its beginning.
+		this.bgmTime = 0;
 		if(this.isPaused == false) {
 			this.bgmSource.time = 0;
-			this.bgmTime = 0;
 			this.isBGMPlaying = true;
 			this.bgmSource.Play();
 		}
@@ -271,6 +276,7 @@ public class SoundManager : MonoBehaviour {
 	{
 		this.bgmSource.Stop();
 		this.isBGMPlaying = false;
+		this.lastBGMName = string.Empty;
 	}
 	
 	public void SetBGMVolume(float volume = 1f)

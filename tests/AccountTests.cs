@@ -124,7 +124,8 @@ public class AccountTests
             Assert.Equal("Mina", PlayerPrefs.GetString("account"));
             Assert.Equal("1", GameManager.Instance.user_id);
 
-            world.Run(Ok);
+            // A picture picked and the form closed: the next account gets none.
+            world.Run(Ok, "call btnUserId", "wait 0.5", "call btnPlusAccount", "wait 0.5", "call btnChangeProfile_Click", "wait 0.5", "call btnClosePopup_Click");
             AddAccount(world, "Jun", "8");
             Assert.Equal("", (string)world.Data()["accounts"][1]["profile_url"]);
             world.Run("call UserId_btnModify \"" + Grid + "/#0/btnModify\"", "wait 0.5", "input " + Register + "txtName Minah",
@@ -153,12 +154,15 @@ public class AccountTests
             Assert.Equal("Please enter your age.", Message());
             world.Run(Ok, "input " + Register + "txtName Mina", "input " + Register + "txtAge 4", "call btnRegisterUser_Click");
             Assert.Equal("That name is already taken.", Message());
-            world.Run(Ok, "net off", "call btnUserId");
+            // A second tap while the first registration runs sends nothing more.
+            world.Run(Ok, "input " + Register + "txtName Jun", "call btnRegisterUser_Click", "call btnRegisterUser_Click", "wait 1", Ok);
+            Assert.Single(world.Log().Split('\n'), l => l.Contains("[server] GET /user/plusAccount"));
+            world.Run("net off", "call btnUserId");
             Assert.Equal("Please check your internet connection.", Message());
             world.Run(Ok, "call btnRegister_Click");
             Assert.Equal("Please check your internet connection.", Message());
             Assert.DoesNotContain("[server]", world.Log());
-            Assert.Single(world.Data()["accounts"]);
+            Assert.Equal(2, world.Data()["accounts"].Count());
         }
     }
 
@@ -217,6 +221,12 @@ public class AccountTests
             world.Run("click " + Current + "Grid/#" + (blanks + 2) + "/#0", "wait 0.5");
             string date = now.Year + "." + now.Month + ".3 ";
             Assert.Equal(new[] { date + "07:05 Score 40", date + "12:10 Score 30", date + "19:45 Score 90" }, DayRows());
+
+            // A failed request: the network error, and the panel with no rows.
+            world.Run("call btnCalDayClose", "wait 0.1", "net off", "click " + Current + "Grid/#" + (blanks + 2) + "/#0", "wait 0.5");
+            Assert.Equal("Network error.", Message());
+            Assert.Empty(DayRows());
+            Assert.DoesNotContain("Exception", world.Log());
         }
     }
 

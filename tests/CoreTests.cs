@@ -26,6 +26,10 @@ public class CoreTests
         Assert.Equal(-1f, values["IY"]);
         Assert.Equal(90f, values["accelAngleX"], 2);
         Assert.Equal(37.53f, packet.temperature, 2);
+        // The first packet has no time step: 96% of a gyro angle of 0 and 4% of 90.
+        Assert.Equal(3.6f, values["angleX"], 2);
+        // Z against the X-Y plane: equal X and Z give 45 degrees.
+        Assert.Equal(45f, packet.ParsePacket("01" + "0000" + "0000" + "0000" + "0100" + "0000" + "0100" + "0000")["accelAngleZ"], 2);
     }
 
     [Fact]

@@ -147,6 +147,8 @@ public class GameTests
             Assert.Equal("60", Text(w, Result + "/lblScore"));
             Assert.Equal("Great job!", Text(w, Result + "/lblResult"));
             Assert.Equal("2grade", Anim(w, Result + "/saResult"));
+            // Steps 5 to 8 each ended with their half star, which stays.
+            Assert.All(Enumerable.Range(2, 4).Select(i => GameObject.Find("GameScene/starGrid/starGrid_" + i)), s => Assert.Equal("loop2 True", Anim(w, "GameScene/starGrid/" + s.name) + " " + s.activeSelf));
             Assert.Equal("girl", Anim(w, "GameScene/panelGuide/imgCharOutside"));
             Assert.Contains("play Sounds/ment_en/15", log);
         }

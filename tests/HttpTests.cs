@@ -45,9 +45,13 @@ public class HttpTests
             Assert.Equal("Mina", data["user_name"].Value);
             Assert.Equal(http.result, answer);
 
-            http.StartCoroutine(http.SendData(DefineClass.PROJECT_URL + "/user/delete", "device_id=x&user_name=Nobody", null, true, "POST"));
-            world.Run("wait 0.1");
-            Assert.Contains("[server] POST /user/delete device_id=x&user_name=Nobody&user_id=1&e_id=" + eId, world.Log());
+            // Encrypted in q, or each param a field of its own.
+            foreach (bool encrypt in new[] { false, true })
+            {
+                http.StartCoroutine(http.SendData(DefineClass.PROJECT_URL + "/user/delete", "device_id=x&user_name=Nobody", null, encrypt, "POST"));
+                world.Run("wait 0.1");
+                Assert.Contains("[server] POST /user/delete device_id=x&user_name=Nobody&user_id=1&e_id=" + eId, world.Log());
+            }
             string text = null;
             http.ParseResult(ref code, ref text);
             Assert.Equal(2, code);
@@ -76,12 +80,22 @@ public class HttpTests
             Assert.True(http.isError);
             Assert.Equal(4, Count(log, "HttpRequest(ERROR)"));
             Assert.Equal(3, Count(log, "HttpRequest(RETRY)"));
-            Assert.Equal(4, calls);
+            Assert.Equal(1, calls);
             int code = 0;
             JSONNode data = null;
             http.ParseResult(ref code, ref data);
             Assert.Equal(-1, code);
             Assert.Equal("result is null", data.Value);
+
+            // The game's server down at the first try and back for the retry: one callback, with the answer.
+            string answer = null;
+            calls = 0;
+            world.Server.Stop();
+            http.StartCoroutine(http.SendData(DefineClass.PROJECT_URL + "/user/get", "", r => { calls++; answer = r; }));
+            world.Seed(d => { });
+            world.Run("wait 0.5");
+            Assert.Equal(1, calls);
+            Assert.Contains("result_code", answer);
         }
     }
 

@@ -57,6 +57,18 @@ public class MainScreenTests
             Assert.Contains("bgmSource pause Sounds/track_0", world.Log());
             world.Run("resume");
             Assert.Contains("bgmSource play Sounds/track_0 (loop)", world.Log());
+
+            // A track chosen while paused starts from its beginning; music stopped stays stopped.
+            SoundManager sound = GameManager.Instance.soundManager;
+            world.Run("wait 1.5", "pause");
+            sound.PlayBGM("Sounds/track_1");
+            world.Run("resume");
+            string log = world.Log();
+            Assert.Contains("bgmSource play Sounds/track_1 (loop)", log);
+            Assert.DoesNotContain(" from ", log);
+            sound.StopBGM();
+            world.Run("pause", "resume");
+            Assert.DoesNotContain("bgmSource play", world.Log());
         }
     }
 
@@ -113,7 +125,7 @@ public class MainScreenTests
             Assert.Equal(-2620f, GameObject.Find("MainScene/GO_PanelUsage_0").transform.localPosition.x);
             Assert.Equal("back", next.spriteName);
             world.Run("call Usage_init");
-            Assert.Equal(1154f, GameObject.Find("MainScene/GO_PanelUsage_1").transform.localPosition.x);
+            Assert.Equal(1310f, GameObject.Find("MainScene/GO_PanelUsage_1").transform.localPosition.x);
             Assert.Equal("back_off", back.spriteName);
             world.Run("call GoMainStep");
             Assert.False(GameObject.Find("MainScene/panelUsage").activeSelf);
@@ -253,6 +265,26 @@ public class MainScreenTests
             world.Run("call btnClosePopup_Click", "wait 0.1");
             Assert.Empty(scene.popupList);
             Assert.Null(GameObject.Find("MainScene/Panel - BlackMask(Clone)"));
+
+            // A popup over a box, closed first: it is kept for reuse, and the box is destroyed after.
+            GameObject music = GameObject.Find("MainScene/panelMusic");
+            world.Run("call MessageBox hi MB_OK 예 아니요", "wait 0.5", "call btnMusic_Click", "wait 0.5", "call btnClosePopup_Click", "wait 0.1");
+            Assert.True(music != null);
+            world.Run(Click("btnOK"), "wait 0.1");
+            Assert.Null(GameObject.Find(Box));
+
+            // A box over the quit box shares its mask, which goes under the top box and back; the
+            // quit box still waits for its own answer.
+            world.Run("key Escape", "wait 0.5", "call MessageBox hi MB_OK 예 아니요", "wait 0.5");
+            UIPanel mask = world.Get<UIPanel>("UI Root/Panel - BlackMask(Clone)");
+            Assert.Equal(1009, mask.depth);
+            int top = GameObject.Find("UI Root").transform.Cast<Transform>().ToList().FindLastIndex(t => t.name == "MessageBoxPrefab_Camera(Clone)");
+            world.Run("click \"UI Root/#" + top + "/btnOK\"", "wait 0.5");
+            Assert.True(mask != null);
+            Assert.Equal(999, mask.depth);
+            Assert.True(GameManager.Instance.isExitPopupShowing);
+            world.Run(Click("btnYes"));
+            Assert.True(Application.quitting);
         }
     }
 
@@ -272,6 +304,8 @@ public class MainScreenTests
             string data = Path.Combine(world.Dir, "data");
             Directory.CreateDirectory(Path.Combine(data, "Sounds", "ment_en"));
             Directory.CreateDirectory(Path.Combine(data, "Texture"));
+            // Thirty looping effects and one more: the one more takes over a slot.
+            Assert.True(System.Threading.Tasks.Task.Run(() => Enumerable.Range(0, 31).Select(i => sound.PlaySFX("Sounds/effect/loop", true)).ToList()).Wait(5000));
             File.WriteAllBytes(Path.Combine(data, "Sounds", "ment_en", "1.wav"), new byte[44]);
             File.WriteAllBytes(Path.Combine(data, "Texture", "cover.png"), new Texture2D(3, 5).EncodeToPNG());
             Assert.Equal(5, GameManager.Instance.resourceManager.LoadTexture("Texture/cover").height);

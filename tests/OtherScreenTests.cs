@@ -105,6 +105,7 @@ public class OtherScreenTests
             world.Run("input " + Shop + "/ipName Jimin", "input " + Shop + "/ipEmail a@b.c", "input " + Shop + "/ipAdress \"1 Main St\"", "call " + Shop + ":BuyItem", "wait 0.1");
             Assert.Equal("Item7", (string)world.Data()["orders"].Single()["item"]);
             Assert.False(GameObject.Find(Shop + "/goBuyPopup").activeSelf);
+            Assert.True(GameObject.Find(Shop + "/_main").activeSelf);
         }
     }
 

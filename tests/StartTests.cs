@@ -57,7 +57,8 @@ public class StartTests
             world.Run("wait 1.5");
             Assert.Equal("TestScene", scenes.currentSceneName);
             scenes.SetPrevParam(SimpleJSON.JSON.Parse("{\"from\":\"test\"}"));
-            world.Run("scene MiniGameScene", "wait 2");
+            // Back pressed while the change runs changes nothing.
+            world.Run("scene MiniGameScene", "key Escape", "wait 2");
             scenes.GoBack();
             world.Run("wait 2");
             Assert.Equal("TestScene", scenes.currentSceneName);
