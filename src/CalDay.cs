@@ -35,7 +35,7 @@ public class CalDay : DefineClass
         tweener.duration = 0.05f;
             
             
-        eventTrigger = (baseObject.AddComponent<UIEventTrigger>()) as UIEventTrigger;
+        eventTrigger = baseObject.AddComponent<UIEventTrigger>();
         EventDelegate.Add(eventTrigger.onClick, EventTriggerClick);
         EventDelegate.Add(eventTrigger.onPress, tweener.PlayForward);
         EventDelegate.Add(eventTrigger.onRelease, tweener.PlayReverse);
@@ -150,7 +150,7 @@ public class CalDay : DefineClass
         for(int i=0;i<scoreData.Count;i++)
         {
 
-            if(scoreData[i]["day"].Value.ToString() 
+            if(scoreData[i]["day"].Value 
                 == transform.parent.GetComponent<UILabel>().text)
             {
                 curNum = i;

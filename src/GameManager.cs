@@ -163,7 +163,7 @@ public class GameManager : Singleton<GameManager>
             {
                 userInfo = resultData;
 
-                httpRequest.SetUserId(resultData["user_id"].Value.ToString(), resultData["e_id"].Value.ToString());
+                httpRequest.SetUserId(resultData["user_id"].Value, resultData["e_id"].Value);
             }
         }, false));
     }
@@ -209,7 +209,7 @@ public class GameManager : Singleton<GameManager>
 
             if (resultCode == DefineClass.SUCCESS)
             {
-                httpRequest.SetUserId(resultData["user_id"].Value.ToString(), resultData["e_id"].Value.ToString());
+                httpRequest.SetUserId(resultData["user_id"].Value, resultData["e_id"].Value);
             }
         }));
     }

@@ -705,7 +705,7 @@ public class GameScene : SceneClass
             imgScore.state.SetAnimation(0, "start2", false);
             // The loop animation is queued 1.367 s after the start animation, so it follows once
             // the intro has played.
-            imgScore.state.AddAnimation(0, "loop2", true, 1.367f - 0f);
+            imgScore.state.AddAnimation(0, "loop2", true, 1.367f);
         } else {
             isHalfStar = false;
             // A full star always comes after a half star, so starIndex - 1 is that half star. It
@@ -713,7 +713,7 @@ public class GameScene : SceneClass
             GameObject imgScorePre = starGrid.transform.GetChild(starIndex - 1).gameObject;
             StartCoroutine(PreStarEnable(imgScorePre));
             imgScore.state.SetAnimation(0, "start", false);
-            imgScore.state.AddAnimation(0, "loop", true, 1.367f - 0f);
+            imgScore.state.AddAnimation(0, "loop", true, 1.367f);
         }
         
         starIndex++;

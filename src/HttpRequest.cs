@@ -155,7 +155,7 @@ public class HttpRequest : MonoBehaviour
         {
             lastUrl = url + "?" + param;
         }
-        if ((method.Equals("POST")))
+        if (method.Equals("POST"))
         {
             Dictionary<string, string> paramData = new Dictionary<string, string>();
             // POST sends the encrypted q, or without encryption the params as fields.

@@ -2064,7 +2064,7 @@ public class MainScene :  SceneClass {
 				GameObject go_lblCalDayPrefab  = Resources.Load("Prefabs/lblCalDay") as GameObject;
 				
 				
-				UILabel lblDay = (Instantiate(go_lblCalDayPrefab , Vector3.zero, Quaternion.identity) as GameObject).GetComponent<UILabel>();
+				UILabel lblDay = Instantiate(go_lblCalDayPrefab , Vector3.zero, Quaternion.identity).GetComponent<UILabel>();
 				
 				lblDay.transform.parent = grid.transform;
 				lblDay.transform.localScale = new Vector3(1, 1, 1);
@@ -2081,13 +2081,13 @@ public class MainScene :  SceneClass {
 						// "count" is reduced by one before the switch. So count 1 shows no star,
 						// count 2 reads score_1, count 3 reads score_2, and any other count reads
 						// score_3.
-						int koc = int.Parse((string)scoreData[k]["count"]);
+						int koc = int.Parse(scoreData[k]["count"]);
 
 						koc --;
 
-						int a = int.Parse((string)scoreData[k]["score_1"]);
-						int b = int.Parse((string)scoreData[k]["score_2"]);
-						int c = int.Parse((string)scoreData[k]["score_3"]);
+						int a = int.Parse(scoreData[k]["score_1"]);
+						int b = int.Parse(scoreData[k]["score_2"]);
+						int c = int.Parse(scoreData[k]["score_3"]);
 							
 						//스프라이트 이미지들은 다양 처리 해주는거~
 						switch(koc)

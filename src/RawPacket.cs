@@ -97,9 +97,9 @@ public class RawPacket : MonoBehaviour {
         // 131 raw units per degree per second; for example, 262 above the base value gives 2
         // deg/s.
         float scalefFactor = 131.0f; // LSB Sensitivity Scale Factor
-        gyroX = (float)((IX - baseGyroX) / scalefFactor);
-        gyroY = (float)((IY - baseGyroY) / scalefFactor);
-        gyroZ = (float)((IZ - baseGyroZ) / scalefFactor);
+        gyroX = (IX - baseGyroX) / scalefFactor;
+        gyroY = (IY - baseGyroY) / scalefFactor;
+        gyroZ = (IZ - baseGyroZ) / scalefFactor;
 
         accelX = AX; accelY = AY; accelZ = AZ;
 
@@ -125,9 +125,9 @@ public class RawPacket : MonoBehaviour {
         float dt = (time - prevTime) / 1000.0f;
 
         //각각의 축에 변화량 적분하여 각도 구함
-        gyroAngleX = (float)(gyroX * dt) + prevAngleX;
-        gyroAngleY = (float)(gyroY * dt) + prevAngleY;
-        gyroAngleZ = (float)(gyroZ * dt) + prevAngleZ;
+        gyroAngleX = gyroX * dt + prevAngleX;
+        gyroAngleY = gyroY * dt + prevAngleY;
+        gyroAngleZ = gyroZ * dt + prevAngleZ;
 
         //최종 각도 = 자이로 센서각도(96%) + 엑셀센서각도(4%)
         float alpha = 0.96f;

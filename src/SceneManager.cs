@@ -61,7 +61,7 @@ public class SceneManager : Singleton<SceneManager> {
 		// For "a=1&b=x=y" the result is a:1, b:x.
 		string[] splitedText = (param + "&").Split('&');
 		for(int i = 0; i < splitedText.Length; i++) {
-			string[] boundedText = ((string)splitedText[i]).Split('=');
+			string[] boundedText = splitedText[i].Split('=');
 			if(boundedText.Length < 2) continue;
 			retData[boundedText[0]] = boundedText[1];
 		}

@@ -112,14 +112,14 @@ public class SoundManager : MonoBehaviour {
 		// when all 30 play, the slot it started from is taken over. The returned slot index is
 		// what StopSFX takes.
 		int scanned = 0;
-		while(this.sfxSource[this.sfxIndex].GetComponent<AudioSource>().isPlaying && scanned++ < SFX_BUFFER_COUNT) {
+		while(this.sfxSource[this.sfxIndex].isPlaying && scanned++ < SFX_BUFFER_COUNT) {
 			this.sfxIndex++;
 			if (this.sfxIndex >= SFX_BUFFER_COUNT)
 				this.sfxIndex = 0;
 		}
 		
-		this.sfxSource[this.sfxIndex].GetComponent<AudioSource>().loop = loop;
-		this.sfxSource[this.sfxIndex].GetComponent<AudioSource>().clip = this.sfxList[audioIndex].audioClip;
+		this.sfxSource[this.sfxIndex].loop = loop;
+		this.sfxSource[this.sfxIndex].clip = this.sfxList[audioIndex].audioClip;
 		this.sfxSource[this.sfxIndex].Play();
 		
 		int retIndex = this.sfxIndex;
@@ -134,8 +134,8 @@ public class SoundManager : MonoBehaviour {
 	public void StopSFX(int _sfxIndex)
 	{
 		this.sfxSource[_sfxIndex].Stop();
-		this.sfxSource[_sfxIndex].GetComponent<AudioSource>().clip = null;
-		this.sfxSource[_sfxIndex].GetComponent<AudioSource>().loop = false;
+		this.sfxSource[_sfxIndex].clip = null;
+		this.sfxSource[_sfxIndex].loop = false;
 	}
 	
 	public void PauseBGM()
@@ -259,7 +259,7 @@ public class SoundManager : MonoBehaviour {
 		}
 		
 		this.bgmSource.loop = loop;
-		this.bgmSource.GetComponent<AudioSource>().clip = this.bgmList[audioIndex].audioClip;
+		this.bgmSource.clip = this.bgmList[audioIndex].audioClip;
 		// While paused, only the clip is set, and ResumeBGM starts it later from its beginning.
 		this.bgmTime = 0;
 		if(this.isPaused == false) {
