@@ -216,7 +216,6 @@ public class CalDay : DefineClass
                 score_1_r.text  = Singleton<GameManager>.Instance.languageManager.RawTextDatabase["점수"];
                 score_1_n.text  = score_1.ToString();
                 string time_1   = scoreData[curNum]["time_1"].ToString().Replace("\"", string.Empty);
-                time_1          = scoreData[curNum]["time_1"].ToString().Replace("\"", string.Empty);
                 // The stored time is expected as H:M:S with the quotes stripped; only hours and
                 // minutes are kept, so "14:05:33" shows as 14:05.
                 cut             = time_1.Split(':');
@@ -261,7 +260,6 @@ public class CalDay : DefineClass
                         score_n.text  = score_1.ToString();
                         
                         string time  = scoreData[curNum]["time_1"].ToString().Replace("\"", string.Empty);
-                        time         = scoreData[curNum]["time_1"].ToString().Replace("\"", string.Empty);
                         cut          = time.Split(':');
                         time_r.text  = cut[0] + ":" + cut[1];
                     }
@@ -270,7 +268,6 @@ public class CalDay : DefineClass
                         score_n.text = score_2.ToString();
                         
                         string time   = scoreData[curNum]["time_2"].ToString().Replace("\"", string.Empty);
-                        time          = scoreData[curNum]["time_2"].ToString().Replace("\"", string.Empty);
                         cut           = time.Split(':');
                         time_r.text   = cut[0]+":"+cut[1];
                     }
@@ -316,7 +313,6 @@ public class CalDay : DefineClass
                         score_n.text  = score_1.ToString();
                         
                         string time  = scoreData[curNum]["time_1"].ToString().Replace("\"", string.Empty);
-                        time         = scoreData[curNum]["time_1"].ToString().Replace("\"", string.Empty);
                         cut          = time.Split(':');
                         time_r.text  = cut[0] + ":" + cut[1];
                     }
@@ -325,7 +321,6 @@ public class CalDay : DefineClass
                         score_n.text  = score_2.ToString();
                         
                         string time   = scoreData[curNum]["time_2"].ToString().Replace("\"", string.Empty);
-                        time          = scoreData[curNum]["time_2"].ToString().Replace("\"", string.Empty);
                         cut           = time.Split(':');
                         time_r.text   = cut[0]+":"+cut[1];
                     }
@@ -334,7 +329,6 @@ public class CalDay : DefineClass
                         score_n.text = score_3.ToString();
                         
                         string time   = scoreData[curNum]["time_3"].ToString().Replace("\"", string.Empty);
-                        time          = scoreData[curNum]["time_3"].ToString().Replace("\"", string.Empty);
                         cut           = time.Split(':');
                         time_r.text   = cut[0]+":"+cut[1];
                     }

@@ -372,7 +372,6 @@ public class DefineClass : MonoBehaviour {
         UIEventTrigger oEventTrigger                    = _gameObject.AddComponent<UIEventTrigger>();
 
         EventDelegate eventFunc                         = new EventDelegate( funcTarget, funcName );
-        EventDelegate.Parameter eventParam              = new EventDelegate.Parameter();
         // parameters[0] is the clicked object, so the target method's first argument must be a
         // GameObject.
         eventFunc.parameters[ 0 ].value                 = _gameObject;

@@ -20,8 +20,6 @@ public class MCrypt
     /// </summary>
     public string EncryptAES256(string prm_key, string prm_iv, string prm_text_to_encrypt)
     {
-        string sEncrypted = prm_text_to_encrypt;           
- 
         RijndaelManaged objrij = new RijndaelManaged();
         objrij.Padding = PaddingMode.PKCS7;
         objrij.Mode = CipherMode.CBC;
@@ -34,16 +32,13 @@ public class MCrypt
         objrij.BlockSize = 256;
         
         byte[] passBytes;
-        byte[] EncryptionkeyBytes = new byte[0];
-        byte[] IVKeyBytes = new byte[0];
-                
-        EncryptionkeyBytes = System.Text.Encoding.UTF8.GetBytes(prm_key);
-        IVKeyBytes = System.Text.Encoding.UTF8.GetBytes(prm_iv);
+        byte[] EncryptionkeyBytes = System.Text.Encoding.UTF8.GetBytes(prm_key);
+        byte[] IVKeyBytes = System.Text.Encoding.UTF8.GetBytes(prm_iv);
         
         ICryptoTransform objtransform = objrij.CreateEncryptor(EncryptionkeyBytes,IVKeyBytes);
         MemoryStream objmemorystream = new MemoryStream();
         CryptoStream objcryptostream = new CryptoStream(objmemorystream, objtransform, CryptoStreamMode.Write);
-        passBytes = System.Text.Encoding.UTF8.GetBytes(sEncrypted);
+        passBytes = System.Text.Encoding.UTF8.GetBytes(prm_text_to_encrypt);
         
         objcryptostream.Write(passBytes, 0, passBytes.Length);
         // FlushFinalBlock writes the last padded block. With 32-byte blocks, 5 bytes of text
@@ -59,24 +54,19 @@ public class MCrypt
     /// </summary>
     public string DecryptAES256(string prm_key, string prm_iv, string prm_text_to_decrypt)
     {        
-        string sEncrypted = prm_text_to_decrypt;
- 
         RijndaelManaged objrij = new RijndaelManaged();        
         objrij.Padding = PaddingMode.PKCS7;
         objrij.Mode = CipherMode.CBC;
         objrij.KeySize = 256;
         objrij.BlockSize = 256;                
  
-        byte[] EncryptionkeyBytes = new byte[0];        
-        byte[] IVKeyBytes = new byte[0]; 
- 
-        EncryptionkeyBytes = System.Text.Encoding.UTF8.GetBytes(prm_key);        
-        IVKeyBytes = System.Text.Encoding.UTF8.GetBytes(prm_iv);               
+        byte[] EncryptionkeyBytes = System.Text.Encoding.UTF8.GetBytes(prm_key);
+        byte[] IVKeyBytes = System.Text.Encoding.UTF8.GetBytes(prm_iv);
  
         ICryptoTransform objtransform = objrij.CreateDecryptor(EncryptionkeyBytes,IVKeyBytes);
         // Expects Base64 from EncryptAES256 with the same key and IV. Malformed Base64 throws a
         // FormatException.
-        byte[] encryptedBytes = Convert.FromBase64String(sEncrypted);
+        byte[] encryptedBytes = Convert.FromBase64String(prm_text_to_decrypt);
         byte[] decrypedBytes = new byte[encryptedBytes.Length];
                 
         MemoryStream srcStream = new MemoryStream(encryptedBytes);

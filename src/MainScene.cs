@@ -1122,8 +1122,7 @@ public class MainScene :  SceneClass {
 			yield return w;
 			if (w.error == null)
 			{
-				string text = w.text;
-				httpRequest.ParseResult(ref resultCode, ref resultData, text);
+				httpRequest.ParseResult(ref resultCode, ref resultData, w.text);
 				
 				if (resultCode == DefineClass.SUCCESS)
 				{

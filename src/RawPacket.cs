@@ -39,8 +39,6 @@ public class RawPacket : MonoBehaviour {
         if (hexValue.Length < 30)
             return param;
 
-        RawPacket rp = this;
-
         string hexStr = ""; int index = 0; 
 
         for (int i = 0; i < 8; i++)
@@ -90,7 +88,7 @@ public class RawPacket : MonoBehaviour {
             {
                 temp = System.Convert.ToInt16(hexStr, 16);
                 // Example: a raw value of 0 gives 36.53 degrees, and 340 gives 37.53.
-                temperature = rp.temp / 340.0f + 36.53f;
+                temperature = temp / 340.0f + 36.53f;
             }
         }
 
@@ -136,7 +134,7 @@ public class RawPacket : MonoBehaviour {
         angleY = (float)(alpha * gyroAngleY + (1.0 - alpha) * accelAngleY);
         angleZ = (float)(alpha * gyroAngleZ + (1.0 - alpha) * accelAngleZ);
 
-        print("[PACKET] Version: " + rp.versionCode + " IX: " + rp.IX + ", IY: " + rp.IY + ", IZ: " + rp.IZ + ", AX: " + rp.AX + ", AY: " + rp.AY + ", AZ: " + rp.AZ + ", temp: " + rp.temp);
+        print("[PACKET] Version: " + versionCode + " IX: " + IX + ", IY: " + IY + ", IZ: " + IZ + ", AX: " + AX + ", AY: " + AY + ", AZ: " + AZ + ", temp: " + temp);
         print("[PACKET] Gryo: " + gyroX + ", " + gyroY + ", " + gyroZ);
         print("[PACKET] AccelAngle: " + accelAngleX + ", " + accelAngleY + ", " + accelAngleZ + " angle: " + angleX + ", " + angleY + ", " + angleZ + " temparture: " + temperature);
 

@@ -61,16 +61,14 @@ public class SceneClass : DefineClass {
 	{  
 	    // Encode the text.
 	    byte[] textBytes = Encoding.UTF8.GetBytes(inputText);  
-	    string retStr = System.Convert.ToBase64String(textBytes);  
-	    return retStr;  
+	    return System.Convert.ToBase64String(textBytes);  
 	}  
 
 	public string Base64Decode(string encodedText)  
 		{  
 	    // Decode the text.
 	    byte[] encodedBytes = System.Convert.FromBase64String(encodedText);  
-	    string retStr = Encoding.UTF8.GetString(encodedBytes);  
-	    return retStr;  
+	    return Encoding.UTF8.GetString(encodedBytes);  
 	}  
 
 	/// <summary>

@@ -21,8 +21,7 @@ public class ShopItem : MonoBehaviour
 
         if(www.isDone && www.error == null)
         {
-            UITexture temp_texture = GetComponent<UITexture>();
-            temp_texture.material.mainTexture = www.texture;    //이미지 할당
+            GetComponent<UITexture>().material.mainTexture = www.texture;    //이미지 할당
             gameObject.SetActive(true); //set active
         }
         www.Dispose();
