@@ -99,7 +99,7 @@ public class BluetoothManager : DefineClass
                 {
                     // Steps 7 and 8 count X jumps only while Z is negative. Steps 5, 6 and 9 count
                     // them only while Z is positive, so each step counts strokes in one direction.
-                    if (gameScene.curStep == 7 || gameScene.curStep == 8)
+                    if (gameScene.curStep == (int)GameScene.SceneStep.StepFrontTopLeft || gameScene.curStep == (int)GameScene.SceneStep.StepFrontTopRight)
                     {
                         // Horizontal direction only
                         // Records the count as shaking left to right but doesn't count shaking right to left.
@@ -111,7 +111,7 @@ public class BluetoothManager : DefineClass
                             }
                         }
                     }
-                    else if (gameScene.curStep == 5 || gameScene.curStep == 6 || gameScene.curStep == 9)
+                    else if (gameScene.curStep == (int)GameScene.SceneStep.StepFrontBottomLeft || gameScene.curStep == (int)GameScene.SceneStep.StepFrontBottomRight || gameScene.curStep == (int)GameScene.SceneStep.StepTongue)
                     {
                         // Horizontal direction only
                         // Records the count as shaking right to left but doesn't count shaking left to right.
@@ -128,7 +128,7 @@ public class BluetoothManager : DefineClass
                 if (prevAccelAngleX != 0)
                 {
                     // Steps 1 to 4 count a Y jump whether X is negative or not.
-                    if (gameScene.curStep == 4 || gameScene.curStep == 3)
+                    if (gameScene.curStep == (int)GameScene.SceneStep.StepInnerBottom || gameScene.curStep == (int)GameScene.SceneStep.StepInnerTop)
                     {
                         // 수직 방향만
                         if (accelAngleX < 0)
@@ -146,7 +146,7 @@ public class BluetoothManager : DefineClass
                             }
                         }
                     }
-                    else if (gameScene.curStep == 2 || gameScene.curStep == 1)
+                    else if (gameScene.curStep == (int)GameScene.SceneStep.StepOuterTop || gameScene.curStep == (int)GameScene.SceneStep.StepOuterBottom)
                     {
                         // 수직 방향만
                         if (accelAngleX < 0)
@@ -174,7 +174,7 @@ public class BluetoothManager : DefineClass
                 // Each flag of 1 or more yields one stroke. Both flags are then reset so a count
                 // left on the other axis cannot carry into the next stroke. Steps outside 1 to 9
                 // never add strokes.
-                if (gameScene.curStep == 7 || gameScene.curStep == 8)
+                if (gameScene.curStep == (int)GameScene.SceneStep.StepFrontTopLeft || gameScene.curStep == (int)GameScene.SceneStep.StepFrontTopRight)
                 {
                     if (flagX >= 1)
                     {
@@ -183,7 +183,7 @@ public class BluetoothManager : DefineClass
                         flagY = 0;
                     }
                 }
-                else if (gameScene.curStep == 5 || gameScene.curStep == 6 || gameScene.curStep == 9)
+                else if (gameScene.curStep == (int)GameScene.SceneStep.StepFrontBottomLeft || gameScene.curStep == (int)GameScene.SceneStep.StepFrontBottomRight || gameScene.curStep == (int)GameScene.SceneStep.StepTongue)
                 {
                     if (flagX >= 1)
                     {
@@ -192,7 +192,7 @@ public class BluetoothManager : DefineClass
                         flagY = 0;
                     }
                 }
-                else if (gameScene.curStep == 2 || gameScene.curStep == 1)
+                else if (gameScene.curStep == (int)GameScene.SceneStep.StepOuterTop || gameScene.curStep == (int)GameScene.SceneStep.StepOuterBottom)
                 {
                     if (flagY >= 1)
                     {
@@ -201,7 +201,7 @@ public class BluetoothManager : DefineClass
                         flagY = 0;
                     }
                 }
-                else if (gameScene.curStep == 3 || gameScene.curStep == 4)
+                else if (gameScene.curStep == (int)GameScene.SceneStep.StepInnerTop || gameScene.curStep == (int)GameScene.SceneStep.StepInnerBottom)
                 {
                     if (flagY >= 1)
                     {

@@ -129,7 +129,7 @@ public class CalDay : DefineClass
         // nothing to search.
         JSONNode scoreData = JSON.Parse("{}");
 
-        if (resultCode == 1)
+        if (resultCode == SUCCESS)
         {
             scoreData = resultData;
         }

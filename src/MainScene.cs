@@ -131,7 +131,7 @@ public class MainScene :  SceneClass {
 		PT_PanelCalander.Play(false);
 		PT_PanelPrevCalander.Play(false);
 
-		StartCoroutine (ProcessStep (0));
+		StartCoroutine (ProcessStep ((int)SceneStep.StepMain));
 
 		bdBluetooth = gameManager.bdBluetooth;
 		bdImagePicker = gameManager.bdImagePicker;
@@ -402,7 +402,7 @@ public class MainScene :  SceneClass {
 		isWorking = false;
 
 		soundManager.PlaySFX ("Sounds/effect/popup_close", false);
-		StartCoroutine (ProcessStep (0));
+		StartCoroutine (ProcessStep ((int)SceneStep.StepMain));
 	}
 
 	public void btnUsage_Click()
@@ -440,7 +440,7 @@ public class MainScene :  SceneClass {
 		PT_camera.Play (true);
 		PT_character.Play(true);
 		
-		prevStep = 1;
+		prevStep = (int)SceneStep.StepSetting;
 		isWorking = false;
 	}
 
