@@ -22,7 +22,7 @@
 				if (equipment == null) equipment = gameObject.AddComponent<InvEquipment>();
 
 				// Random.Range with ints excludes the upper bound, so quality is 0 to 11.
-				int rand = 12;
+				int qualityLevels = 12;
 
 				// Go through all item IDs
 				for (int i = 0, imax = itemIDs.Length; i < imax; ++i)
@@ -38,7 +38,7 @@
 						InvGameItem item = new InvGameItem(id, bi);
 
 						// The item should have a random quality
-						item.quality = (InvGameItem.Quality)UnityEngine.Random.Range(0, rand);
+						item.quality = (InvGameItem.Quality)UnityEngine.Random.Range(0, qualityLevels);
 
 						// Calculate the item's level
 						item.itemLevel = NGUITools.RandomRange(bi.minItemLevel, bi.maxItemLevel);

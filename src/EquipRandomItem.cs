@@ -20,7 +20,7 @@
 			if (items.Count == 0) return;
 
 			// Integer Random.Range excludes the upper bound, giving quality 0 to 11.
-			int rand = 12;
+			int qualityLevels = 12;
 
 			// Randomly pick an item
 			int index = UnityEngine.Random.Range(0, items.Count);
@@ -30,7 +30,7 @@
 			InvGameItem item = new InvGameItem(index, bi);
 
 			// The item should have a random quality
-			item.quality = (InvGameItem.Quality)UnityEngine.Random.Range(0, rand);
+			item.quality = (InvGameItem.Quality)UnityEngine.Random.Range(0, qualityLevels);
 
 			// Calculate the item's level
 			item.itemLevel = NGUITools.RandomRange(bi.minItemLevel, bi.maxItemLevel);

@@ -358,13 +358,13 @@ public class GameManager : Singleton<GameManager>
         string deviceScreenSize = bdCommon.result;
         if (deviceScreenSize != string.Empty)
         {
-            string[] sString = deviceScreenSize.Split(',');
-            if (sString.Length >= 2)
+            string[] sizeParts = deviceScreenSize.Split(',');
+            if (sizeParts.Length >= 2)
             {
                 // int.Parse throws on a part that is not a number, which stops the init coroutine
                 // before isInit is set.
-                deviceScreenWidth = int.Parse(sString[0]);
-                deviceScreenHeight = int.Parse(sString[1]);
+                deviceScreenWidth = int.Parse(sizeParts[0]);
+                deviceScreenHeight = int.Parse(sizeParts[1]);
             }
         }
 
@@ -524,13 +524,13 @@ public class GameManager : Singleton<GameManager>
         {
             // Column and row of output pixel i; for example, with newWidth 4, i = 9 gives column 1
             // and row 2.
-            float tmpCount = i % newWidth;
-            float tmpCount2 = (float)Math.Floor(i / newWidth);
+            float column = i % newWidth;
+            float row = (float)Math.Floor(i / newWidth);
 
             // Maps the output pixel to source space: column 1 of 4 on a 100-pixel source gives x =
             // 25.
-            px.x = tmpCount / newWidth * texSize.x;
-            px.y = tmpCount2 / newHeight * texSize.y;
+            px.x = column / newWidth * texSize.x;
+            px.y = row / newHeight * texSize.y;
 
             if (pFilterMode == ImageFilterMode.Nearest)
             {
@@ -570,21 +570,20 @@ public class GameManager : Singleton<GameManager>
                 int bottom_y = (int)Mathf.Max(Mathf.Floor(px.y - (ratio.y * 0.5f)), 0);
                 int up_y = (int)Mathf.Min(Mathf.Ceil(px.y + (ratio.y * 0.5f)), texSize.y);
 
-                Vector4 avg = new Vector4();
                 Color pix = new Color();
 
-                float bilinearCount = 0.0f;
+                float pixelCount = 0.0f;
 
                 for (int y_new = bottom_y; y_new < up_y; y_new++)
                 {
                     for (int x_new = left_x; x_new < right_x; x_new++)
                     {
                         pix += texColors[(int)(y_new * texSize.x + x_new)];
-                        bilinearCount++;
+                        pixelCount++;
                     }
                 }
 
-                texColorsNew[i] = pix / bilinearCount;
+                texColorsNew[i] = pix / pixelCount;
             }
         }
 

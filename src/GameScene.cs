@@ -53,7 +53,7 @@ public class GameScene : SceneClass
     private int[] step1Score8 = new int[]{ 0, 2, 2, 2, 2, 5, 5, 5, 5, 5, 7, 7, 7, 7, 7, 8, 8, 8, 8, 8, 8, 8, 10 };
     private int[] step2Score8 = new int[]{ 0, 2, 2, 5, 5, 5, 7, 7, 7, 9, 9, 9, 10 };
     private int[] step3Score8 = new int[]{ 0, 5, 5, 5, 5, 10, 10, 10, 10, 10, 10 };
-    private int stepCount = 0;
+    private int scoreTableIndex = 0;
     private int scoreCountLimit = 0;
     private int[] stepTimer = null;
     private int[] stepTimer3_4 = new int[]{ 15, 15, 15, 15, 12, 12, 12, 12, 8, 12 };
@@ -415,19 +415,19 @@ public class GameScene : SceneClass
             case (int)SceneStep.StepOuterTop: 
             case (int)SceneStep.StepInnerTop:
             case (int)SceneStep.StepInnerBottom:
-            stepCount = 0;
-            scoreCountLimit = stepScore[stepCount].Length - 1;
+            scoreTableIndex = 0;
+            scoreCountLimit = stepScore[scoreTableIndex].Length - 1;
             break;
             case (int)SceneStep.StepFrontBottomLeft:
             case (int)SceneStep.StepFrontBottomRight: 
             case (int)SceneStep.StepFrontTopLeft:
             case (int)SceneStep.StepFrontTopRight:
-            stepCount = 1;
-            scoreCountLimit = stepScore[stepCount].Length - 1;
+            scoreTableIndex = 1;
+            scoreCountLimit = stepScore[scoreTableIndex].Length - 1;
             break;
             case (int)SceneStep.StepTongue:
-            stepCount = 2;
-            scoreCountLimit = stepScore[stepCount].Length - 1;
+            scoreTableIndex = 2;
+            scoreCountLimit = stepScore[scoreTableIndex].Length - 1;
             break;
         }
         
@@ -438,7 +438,7 @@ public class GameScene : SceneClass
             // tempScore holds only this step's score. ProcessStep adds it to the total when the
             // next step begins. For example, 5 strokes in an outer step for ages 5 to 7 give
             // step1Score5_7[5] = 5.
-            tempScore = stepScore[stepCount][brushCount];
+            tempScore = stepScore[scoreTableIndex][brushCount];
             
             // A star is shown at the halfway stroke and at the last one. For ages 3 to 4 that is
             // strokes 5 and 10 on outer steps, 3 and 6 on front steps, and 2 and 4 on the tongue.

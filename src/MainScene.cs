@@ -287,11 +287,11 @@ public class MainScene :  SceneClass {
 		UIGrid grid = panelUserId.transform.Find("Scroll View/Grid").GetComponent<UIGrid>();
 		
 		GameObject go = sender.transform.parent.gameObject;
-		bool isFirst = false;
+		bool isSelected = false;
 		// Remembers whether the deleted row was the selected one, so the first remaining row can
 		// take over the selection.
 		if(go.transform.GetChild(1).gameObject.activeSelf){
-			isFirst = true;
+			isSelected = true;
 		}
 		
 		
@@ -312,7 +312,7 @@ public class MainScene :  SceneClass {
 		// still count it.
 		yield return new WaitForEndOfFrame();
 		grid.Reposition ();
-		if(isFirst && grid.transform.childCount > 0){
+		if(isSelected && grid.transform.childCount > 0){
 			grid.transform.GetChild (0).GetChild(0).gameObject.SetActive(false);
 			grid.transform.GetChild (0).GetChild(1).gameObject.SetActive(true);
 			user_name = grid.transform.GetChild(0).GetComponent<UILabel>().text;
@@ -2080,16 +2080,16 @@ public class MainScene :  SceneClass {
 						// "count" is reduced by one before the switch. So count 1 shows no star,
 						// count 2 reads score_1, count 3 reads score_2, and any other count reads
 						// score_3.
-						int koc = int.Parse(scoreData[k]["count"]);
+						int count = int.Parse(scoreData[k]["count"]);
 
-						koc --;
+						count --;
 
-						int a = int.Parse(scoreData[k]["score_1"]);
-						int b = int.Parse(scoreData[k]["score_2"]);
-						int c = int.Parse(scoreData[k]["score_3"]);
+						int score_1 = int.Parse(scoreData[k]["score_1"]);
+						int score_2 = int.Parse(scoreData[k]["score_2"]);
+						int score_3 = int.Parse(scoreData[k]["score_3"]);
 							
 						//스프라이트 이미지들은 다양 처리 해주는거~
-						switch(koc)
+						switch(count)
 						{
 
 						case 0:
@@ -2099,21 +2099,21 @@ public class MainScene :  SceneClass {
 							// Score bands: 0-30 picks the 1-level sprite, 31-70 the 2-level,
 							// 71-100 the 3-level. A score of exactly 0 sets a sprite but leaves
 							// the star hidden.
-							if(a >= 0 && a <= 30)
+							if(score_1 >= 0 && score_1 <= 30)
 							{
 								imgStar.spriteName = "1_1star";
 								
 							}
-							else if(a >= 31 && a <= 70)
+							else if(score_1 >= 31 && score_1 <= 70)
 							{
 								imgStar.spriteName = "2_1star";
 							}
-							else if(a >= 71 && a <= 100)
+							else if(score_1 >= 71 && score_1 <= 100)
 							{
 								imgStar.spriteName = "3_1star";
 							}
 
-							if(a > 0)
+							if(score_1 > 0)
 							{
 								imgStar.gameObject.SetActive(true);
 							}	
@@ -2121,42 +2121,42 @@ public class MainScene :  SceneClass {
 							break;
 							
 						case 2:
-							if(b >= 0 && b <= 30)
+							if(score_2 >= 0 && score_2 <= 30)
 							{
 								imgStar.spriteName = "1_2star";
 								
 							}
-							else if(b >= 31 && b <= 70)
+							else if(score_2 >= 31 && score_2 <= 70)
 							{
 								imgStar.spriteName = "2_2star";
 							}
-							else if(b >= 71 && b <= 100)
+							else if(score_2 >= 71 && score_2 <= 100)
 							{
 								imgStar.spriteName = "3_2star";
 							}
 							
-							if(b > 0)
+							if(score_2 > 0)
 							{
 								imgStar.gameObject.SetActive(true);
 							}	
 							
 							break;
 						default:
-							if(c >= 0 && c <= 30)
+							if(score_3 >= 0 && score_3 <= 30)
 							{
 								imgStar.spriteName = "1_3star";
 								
 							}
-							else if(c >= 31 && c <= 70)
+							else if(score_3 >= 31 && score_3 <= 70)
 							{
 								imgStar.spriteName = "2_3star";
 							}
-							else if(c >= 71 && c <= 100)
+							else if(score_3 >= 71 && score_3 <= 100)
 							{
 								imgStar.spriteName = "3_3star";
 							}
 							
-							if(c > 0)
+							if(score_3 > 0)
 							{
 								imgStar.gameObject.SetActive(true);
 							}	

@@ -392,13 +392,13 @@ public class ShopPanel : MonoBehaviour
             return;
         }
 
-        string temp_url = DefineClass.PROJECT_URL + "/user/sendMail";
+        string url = DefineClass.PROJECT_URL + "/user/sendMail";
         // Sent as a query string over GET. The item name is looked up in resultData at the index
         // set by SetCursor, so SetCursor must have run first.
-        string temp1_url = "email=" + ipEmail.value + "&name=" + ipName.value + "&adress=" + ipAdress.value
+        string param = "email=" + ipEmail.value + "&name=" + ipName.value + "&adress=" + ipAdress.value
              + "&item=" + (string)resultData[int.Parse(sItemIndex)]["item_name"];
         // Any response closes the popup; the result text is not inspected.
-        StartCoroutine(Singleton<GameManager>.Instance.httpRequest.SendData(temp_url, temp1_url, (string result) =>
+        StartCoroutine(Singleton<GameManager>.Instance.httpRequest.SendData(url, param, (string result) =>
         {
             Singleton<GameManager>.Instance.soundManager.PlaySFX("Sounds/effect/popup_close", false);
 
