@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Accounts, profile, calendar and share on MainScene, with the server stand-in (jobs 1, 11, 12, 14, 15).</summary>
+/// <summary>Accounts, profile, calendar and share on MainScene, with the server stand-in.</summary>
 public class AccountTests
 {
     const string Grid = "MainScene/panelUserId/Scroll View/Grid";

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>The phone's plugins and the brush: screen size at start, brush list and connection,
-/// the test screen and the BD* bridges (jobs 1, 9, 10, 22, 32).</summary>
+/// the test screen and the BD* bridges.</summary>
 public class DeviceTests
 {
     const string Grid = "MainScene/panelBluetooth/Scroll View/Grid";

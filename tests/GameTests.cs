@@ -4,7 +4,7 @@ using Spine.Unity;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The start effect, the brushing game, its result, the lost-brush box and pause (jobs 16 to 20).</summary>
+/// <summary>The start effect, the brushing game, its result, the lost-brush box and pause.</summary>
 public class GameTests
 {
     // Packets of the brush tilted forward (Z above 0) and backward, far apart in X and Y: in turn they swing it.

@@ -6,7 +6,7 @@ using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
-/// <summary>HttpRequest against the server stand-in, and GameManager's calls (jobs 27, 31).</summary>
+/// <summary>HttpRequest against the server stand-in, and GameManager's calls.</summary>
 public class HttpTests
 {
     /// <summary>Boots MainScene and adds an account through GameManager, which gives the session its ids.</summary>

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The main screen, its popups, texts and languages, the back key, message boxes and sound (jobs 4-8, 13, 29, 30).</summary>
+/// <summary>The main screen, its popups, texts and languages, the back key, message boxes and sound.</summary>
 public class MainScreenTests
 {
     const string Box = "UI Root/MessageBoxPrefab_Camera(Clone)";

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Mini game, shop, press feedback, inventory examples and viewport (jobs 21, 23 to 26).</summary>
+/// <summary>Mini game, shop, press feedback, inventory examples and viewport.</summary>
 public class OtherScreenTests
 {
     const string Shop = "MainScene/panelShop";

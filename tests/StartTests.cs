@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Start, intro and scene changes (jobs 1 to 3).</summary>
+/// <summary>Start, intro and scene changes.</summary>
 public class StartTests
 {
     [Fact]
